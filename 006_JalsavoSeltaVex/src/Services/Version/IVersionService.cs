@@ -1,0 +1,9 @@
+using System.CodeDom.Compiler;
+
+namespace Jalsavo.SeltaVex.Services.Version;
+
+[GeneratedCode("AutomaticInterface", "")]
+public interface IVersionService
+{
+    string GetCurrentVersion();
+}
