@@ -195,7 +195,7 @@ public static class RLog
     /// <summary>
     /// Gets the current semantic version.
     /// </summary>
-    private static string GetCurrentVersion()
+    internal static string GetCurrentVersion()
     {
         // GetEntryAssembly can return null, so this assembly is the fallback.
         var entryAssembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();

@@ -1,3 +1,5 @@
+using Jalsavo.DataVault.Entities.Business.Measurements;
+
 namespace Jalsavo.DataVault.Entities.Business.Helpers;
 
 /// <summary> Extension methods for MeasurementComponent </summary>

@@ -1,8 +1,8 @@
 namespace Jalsavo.DataVault.Entities.Business.Measurements;
 
 /// <summary>
-/// Values are implicit, 0 to 6. Json.NET writes enums as numbers by default, so reordering changes
-/// serialized values.
+/// Values are implicit, in declaration order. Json.NET writes enums as numbers by default, so
+/// reordering changes serialized values: new members go at the end.
 /// </summary>
 public enum MeasurementTypes
 {
@@ -12,5 +12,16 @@ public enum MeasurementTypes
     Graph,
     File,
     FileReference,
-    Array
+    Array,
+    Component,
+    Container,
+    DeviceInformation,
+    FileBinaryReference,
+    Float64,
+    ArrayFloat64,
+    Gloss,
+    List,
+    Number,
+    NumberArray,
+    Result
 }
