@@ -1,6 +1,5 @@
 using System;
 
-using Jalsavo.SeltaVex.Entities;
 using Jalsavo.Sdk.Devices.Business.Entities;
 
 

@@ -8,6 +8,7 @@ using Jalsavo.SeltaVex.Events;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
+using Jalsavo.Sdk.Devices.Business.Services.SdkManager.Entities;
 
 
 namespace Jalsavo.Sdk.Devices.Business.Services.Devices;
@@ -56,9 +57,8 @@ public class DevicesService : IDevicesService, ILifecycle
             SerialNumber = serialNumber,
             Discovered = DateTimeOffset.UtcNow
         };
-        // Add, not SetItem: if the identifier is already present with an unequal value, Add throws
-        // ArgumentException.
-        _availableDevices = _availableDevices.Add(device.Identifier, device);
+        // A device that a later scan finds again replaces its earlier entry.
+        _availableDevices = _availableDevices.SetItem(device.Identifier, device);
     }
 
     public AvailableDevice? GetAvailableDevice(string identifier)

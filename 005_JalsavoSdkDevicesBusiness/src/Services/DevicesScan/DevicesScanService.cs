@@ -10,6 +10,7 @@ using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
+using Jalsavo.Sdk.Devices.Business.Services.SdkManager.Entities;
 
 
 namespace Jalsavo.Sdk.Devices.Business.Services.DevicesScan;

@@ -1,4 +1,3 @@
-using Jalsavo.SeltaVex.Entities;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 

@@ -1,0 +1,10 @@
+namespace Jalsavo.Sdk.Devices.Business.Errors;
+
+public class DeviceScanException : DeviceException
+{
+    public DeviceScanException(Enum errorCode, string message)
+        : base(errorCode, message)
+    {
+        // Empty
+    }
+}
