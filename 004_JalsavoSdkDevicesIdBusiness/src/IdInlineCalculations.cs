@@ -192,7 +192,6 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         /// </summary>
         public static double[] CalculateHaze(double[][,] inputData, bool tare, IdtxDevice currentDevice)
         {
-            ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiHazeTareData);
             double[][][] data = new double[IdInlineProcessing.NumberOfIdRois][][];
             for (int roiCount = 0; roiCount < IdInlineProcessing.NumberOfIdRois; roiCount++)
             {
@@ -265,6 +264,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 // A tare pass only stores the reference contrast and returns null.
                 return null;
             }
+
+            // Only a measurement needs the tare contrast that a tare pass produces.
+            ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiHazeTareData);
 
             for (int roiCount = 0; roiCount < IdInlineProcessing.NumberOfIdRois; roiCount++)
             {
@@ -409,8 +411,6 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessMeasurmentData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTempData);
             ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiPosMaxData);
-            ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTareData);
-            ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTareOffset);
             IdInlineProcessing.RoiWavinessMeasurmentData![imageCount] = new double[IdInlineProcessing.NumberOfIdRois];
             var fStdDevMeasurment = new double[IdInlineProcessing.NumberOfIdRois];
             if (tare)
@@ -422,6 +422,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             }
             else
             {
+                // Only a measurement needs the tare data that a tare pass produces.
+                ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTareData);
+                ExceptionHelper.ThrowIfNull<DeviceMeasureException>(IdInlineProcessing.RoiWavinessTareOffset);
                 Parallel.For(0, IdInlineProcessing.NumberOfIdRois, roiCount =>
                 {
                     // Waviness is the absolute change in the spread of edge positions against

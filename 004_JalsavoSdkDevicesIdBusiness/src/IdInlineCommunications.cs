@@ -1,6 +1,4 @@
 using System;
-using Jalsavo.Sdk.Devices.Id.Support.Endian;
-using Jalsavo.Utilities;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Stemmer.Cvb;

@@ -1,5 +1,3 @@
-using Jalsavo.Sdk.Devices.Id.Support.Endian;
-using Jalsavo.Utilities;
 using System.Collections.Generic;
 
 namespace Jalsavo.Sdk.Devices.Id.Business

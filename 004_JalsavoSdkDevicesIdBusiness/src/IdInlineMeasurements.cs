@@ -71,7 +71,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                             IdInlineCommunications.GetImageData().Item1);
                     IdInlineCalculations.GatherRoiData(imgData, imgNum, currentDevice);
                     IdInlineCalculations.GatherTransmissionData(imgData, imgNum, currentDevice);
-                    IdInlineCalculations.Calculate_Waviness(imgNum, serviceMode: true, currentDevice);
+                    IdInlineCalculations.Calculate_Waviness(imgNum, tare: true, currentDevice);
                     // The transmission samples for this image are copied to a separate per-image
                     // array by reference, not by value. The tare average below reads this array.
                     IdInlineProcessing.RoiTransmissionTempData[imgNum] =
@@ -83,7 +83,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                 // Haze is computed once, after all images are gathered, because it needs the ESF
                 // data from every tare image.
-                IdInlineCalculations.CalculateHaze(IdInlineProcessing.RoiEsfData, serviceMode: true, currentDevice);
+                IdInlineCalculations.CalculateHaze(IdInlineProcessing.RoiEsfData, tare: true, currentDevice);
 
 
                 //total all the ESF file data (The distances are not important)
@@ -270,7 +270,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 IdInlineCalculations.GatherRoiData(imgData, 0, device);
                 IdInlineCalculations.GatherTransmissionData(imgData, 0, device);
                 IdInlineCalculations.CalculateSharpnessAndHazePercentages(0, device);
-                IdInlineCalculations.Calculate_Waviness(0, serviceMode: false, device);
+                IdInlineCalculations.Calculate_Waviness(0, tare: false, device);
                 IdInlineCalculations.CalculateTransmissionPercentages(0, device);
 
                 // Each ROI is sorted by its orientation code in RoiLocations[roi][2]. Codes 1 and

@@ -1,6 +1,3 @@
-using Entities;
-using Jalsavo.DevicesSdk.Id;
-using Jalsavo.Hardware.Rillogic.Framegrabbers.LineScanCameras;
 using Jalsavo.SeltaVex.Logger;
 using System;
 using System.Collections.Generic;

@@ -8,13 +8,13 @@ using System.Windows.Media.Imaging;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Stemmer.Cvb.Driver;
-using static Jalsavo.Sdk.Devices.Id.Business.IdInline.IdInlineCommunications;
-using static Jalsavo.Sdk.Devices.Id.Business.IdInline.IdInlineProcessing;
+using static Jalsavo.Sdk.Devices.Id.Business.IdInlineCommunications;
+using static Jalsavo.Sdk.Devices.Id.Business.IdInlineProcessing;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.SeltaVex.Logger;
-using static Jalsavo.Sdk.Devices.Id.Business.IdInline.IdInlineConfiguration;
-using static Jalsavo.Sdk.Devices.Id.Business.IdInline.IdInlineMeasurements;
+using static Jalsavo.Sdk.Devices.Id.Business.IdInlineConfiguration;
+using static Jalsavo.Sdk.Devices.Id.Business.IdInlineMeasurements;
 
 
 namespace Jalsavo.Sdk.Devices.Id.Business.IdInline

@@ -3,6 +3,7 @@ using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Id.Business.IdInline;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 
 namespace Jalsavo.Sdk.Devices.Id.Business.Mock;
 
@@ -45,7 +46,7 @@ public class IdInlineMockDevice : ConnectedDevice
         await Task.Delay(2000);
     }
 
-    public override Task<(byte[], string)> GetImage(string sourceKey, double? exposureTimeMilliseconds)
+    public override Task<(byte[] imageBytes, string mimeType)> GetImage(string sourceKey, double? exposureTimeMilliseconds)
     {
         // 1280 by 1024 frame split into 256-pixel tiles: 5 columns by 4 rows of random colours.
         using var bitmap = new Bitmap(
