@@ -210,12 +210,11 @@ public sealed class AesthetixDevice : ConnectedDevice
 
             case "updateCalibrationValues":
             {
-                // The keys read here are "gloss", "visualContrast", "radianceFactor" and "height".
-                // They do not all match the parameter keys advertised in GetCommands.
-                var gloss = parametersList?.FirstOrDefault(p => p.Key == "gloss")?.Value;
-                var vc = parametersList?.FirstOrDefault(p => p.Key == "visualContrast")?.Value;
+                // The keys read here are the parameter keys advertised in GetCommands.
+                var gloss = parametersList?.FirstOrDefault(p => p.Key == "glossCalibrationTarget")?.Value;
+                var vc = parametersList?.FirstOrDefault(p => p.Key == "visualContrastCalibrationTarget")?.Value;
                 var rad = parametersList?.FirstOrDefault(p => p.Key == "radianceFactor")?.Value;
-                var height = parametersList?.FirstOrDefault(p => p.Key == "height")?.Value;
+                var height = parametersList?.FirstOrDefault(p => p.Key == "heightCalibrationTarget")?.Value;
 
                 // Each target accepts a double, a numeric string parsed with the current culture,
                 // or a numeric JsonElement. Anything else, including a missing key, keeps the
@@ -325,7 +324,7 @@ public sealed class AesthetixDevice : ConnectedDevice
     /// <returns>
     /// A task that represents the asynchronous operation, containing a tuple with the image data as a byte array and its content type.
     /// </returns>
-    public override async Task<(byte[], string contentType)> GetImage(
+    public override async Task<(byte[] imageBytes, string mimeType)> GetImage(
         string sourceKeyRaw,
         double? exposureTimeMilliseconds)
     {
@@ -492,7 +491,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 public override Task<MeasurementComponent>
     ExecuteMeasurement(string? measurementKey ,IEnumerable<DeviceCommandParameter>? parameters = null)
     {
-        var metricIds = AesthetixHelpers.ParseMetricIdsArray(parameters?.FirstOrDefault(p => p.Key == "metricGroupKeys")
+        var metricIds = AesthetixHelpers.ParseMetricIdsArray(parameters?.FirstOrDefault(p => p.Key == "metricIds")
             ?.Value);
 
         var metricsList =
@@ -554,7 +553,12 @@ public override Task<MeasurementComponent>
     /// Asynchronously retrieves the commands for the device.
     /// </summary>
     /// <returns>An enumerable collection of DeviceCommandDefinition representing the commands for the device.</returns>
-    public override Task<IEnumerable<DeviceCommandDefinition>> GetCommands()
+    public override Task<IEnumerable<DeviceCommandDefinition>> GetCommands() => Task.FromResult(Commands());
+
+    /// <summary>
+    /// The commands of every Aesthetix instrument, the simulated one too.
+    /// </summary>
+    internal static IEnumerable<DeviceCommandDefinition> Commands()
     {
         var cmdsList = new List<DeviceCommandDefinition>();
 
@@ -630,10 +634,15 @@ public override Task<MeasurementComponent>
             ]
         });
 
-        return Task.FromResult(cmdsList.AsEnumerable());
+        return cmdsList;
     }
     
-    public override Task<IEnumerable<DeviceCommandDefinition>> GetMeasurementTriggers()
+    public override Task<IEnumerable<DeviceCommandDefinition>> GetMeasurementTriggers() => Task.FromResult(MeasurementTriggers());
+
+    /// <summary>
+    /// The measurement triggers of every Aesthetix instrument, the simulated one too.
+    /// </summary>
+    internal static IEnumerable<DeviceCommandDefinition> MeasurementTriggers()
     {
         var cmdsList = new List<DeviceCommandDefinition>();
 
@@ -646,10 +655,8 @@ public override Task<MeasurementComponent>
             [
                 new DeviceCommandParameterDefinition
                 {
-                    // This key differs from the "metricGroupKeys" key that ExecuteMeasurement
-                    // reads.
                     Key = "include-attachments",
-                    Type = DeviceCommandParameterTypes.Bool,
+                    Type = DeviceCommandParameterTypes.Boolean,
                     Description = "Specify whether to include the attachments, such as images."
                 },
                 new DeviceCommandParameterDefinition
@@ -661,7 +668,7 @@ public override Task<MeasurementComponent>
             ]
         });
 
-        return Task.FromResult(cmdsList.AsEnumerable());
+        return cmdsList;
     }
     #endregion
     

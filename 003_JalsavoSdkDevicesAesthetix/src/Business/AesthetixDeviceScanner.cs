@@ -126,7 +126,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
 
                 // Requests full status and software info; the background wait depends on this
                 // status to see the hardware as connected.
-                AesthetixKernelCommunications.Instance.Send_Data(AesthetixKernelCommunications.COMMAND.SETTINGS_REQUEST, AesthetixKernelCommunications.SUBTYPE.FULL_STATUS);
+                AesthetixKernelCommunications.Instance.Send_Data(AesthetixKernelCommunications.COMMAND.SETTINGS_REQUEST, AesthetixKernelCommunications.SUBTYPE.FULL_STATUS, "");
                 AesthetixKernelCommunications.Instance.Send_Data(AesthetixKernelCommunications.COMMAND.HARDWARE_REQUEST, AesthetixKernelCommunications.SUBTYPE.PERIOD, System.Text.Encoding.UTF8.GetBytes("software"));
 
                 // We actually don't want to wait for the device to be present here.

@@ -9,6 +9,7 @@ using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -265,6 +266,8 @@ public partial class AesthetixKernelCommunications
         WAVINESS,
         CURVE,
         ENDSUBTYPE = 65535,
+        SWITCH_ON,
+        SWITCH_OFF,
     }
 
     #endregion

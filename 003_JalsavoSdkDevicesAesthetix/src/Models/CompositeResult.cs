@@ -3,6 +3,7 @@ using Jalsavo.Sdk.Devices.Aesthetix.Business.Attributes;
 using Jalsavo.Sdk.Devices.Aesthetix.Business.Converters;
 using System.Drawing;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Jalsavo.Sdk.Devices.Aesthetix.Models;
 
@@ -440,7 +441,7 @@ public class CompositeResult
     /// Neither JSON nor database mapped, so it is lost when the record is saved or reloaded.
     /// </summary>
     [JsonIgnore]
-    public ImageSource ShapeImageOriginal { get; set; }
+    public BitmapSource ShapeImageOriginal { get; set; }
 
     [JsonIgnore]
     public ImageSource HdrImageOriginal { get; set; }

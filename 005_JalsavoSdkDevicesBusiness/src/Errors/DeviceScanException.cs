@@ -7,4 +7,10 @@ public class DeviceScanException : DeviceException
     {
         // Empty
     }
+
+    public DeviceScanException(Enum errorCode, string message, Exception innerException)
+        : base(errorCode, message, innerException)
+    {
+        // Empty
+    }
 }

@@ -49,6 +49,20 @@ public sealed class DbInfo: Attribute
         _hierarchicalContainers = hierarchicalContainers;
     }
 
+    /// <summary>
+    /// An immutable value is one the measurement meta holds, so it counts as meta data; the group
+    /// is the one container the value hangs under.
+    /// </summary>
+    public DbInfo(string dbLocationId, string dbLocationName,
+        bool isImmutable = false,
+        string? group = null)
+    {
+        _dbLocationId = dbLocationId;
+        _dbLocationName = dbLocationName;
+        _isMetaData = isImmutable;
+        _hierarchicalContainers = group is null ? null : [group];
+    }
+
     public string DbLocationId => _dbLocationId;
 
     public string DbLocationName => _dbLocationName;
