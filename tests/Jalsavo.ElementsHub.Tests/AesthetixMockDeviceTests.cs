@@ -1,5 +1,4 @@
 using Jalsavo.DataVault.Entities.Business.Measurements;
-using Jalsavo.Sdk.Devices.Aesthetix.Business.Mock;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
@@ -11,15 +10,14 @@ namespace Jalsavo.ElementsHub.Tests;
 
 public class AesthetixMockDeviceTests
 {
-    private readonly DevicesService _devicesService = new();
+    private readonly DevicesService _devicesService;
     private readonly DevicesScanService _scanService;
-    private readonly DevicesCommandsService _commandsService = new();
+    private readonly DevicesCommandsService _commandsService;
 
     public AesthetixMockDeviceTests()
     {
-        _scanService = new DevicesScanService(_devicesService);
-        _scanService.RegisterDeviceScanner<AesthetixMockDeviceScanner>("aesthetix-mock");
-        _devicesService.RegisterDeviceClass<AesthetixMockDevice>("aesthetix-mock");
+        var services = new SdkServices();
+        (_devicesService, _scanService, _commandsService) = (services.Devices, services.Scans, services.Commands);
     }
 
     private async Task<ConnectedDevice> ConnectScannedDevice()

@@ -3,24 +3,19 @@ using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
-using Jalsavo.Sdk.Devices.Id.Business.IdInline;
-using Jalsavo.Sdk.Devices.Id.Business.Mock;
 
 namespace Jalsavo.ElementsHub.Tests;
 
 public class IdInlineDeviceTests
 {
-    private readonly DevicesService _devicesService = new();
+    private readonly DevicesService _devicesService;
     private readonly DevicesScanService _scanService;
-    private readonly DevicesCommandsService _commandsService = new();
+    private readonly DevicesCommandsService _commandsService;
 
     public IdInlineDeviceTests()
     {
-        _scanService = new DevicesScanService(_devicesService);
-        _scanService.RegisterDeviceScanner<IdInlineDeviceScanner>("id-inline");
-        _devicesService.RegisterDeviceClass<IdInlineDevice>("id-inline");
-        _scanService.RegisterDeviceScanner<IdInlineMockDeviceScanner>("id-inline-mock");
-        _devicesService.RegisterDeviceClass<IdInlineMockDevice>("id-inline-mock");
+        var services = new SdkServices();
+        (_devicesService, _scanService, _commandsService) = (services.Devices, services.Scans, services.Commands);
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
 using MethodDecorator.Fody.Interfaces;
-using Jalsavo.ElementsHub.Base.Helpers;
 using Jalsavo.SeltaVex.Logger;
 
 namespace Jalsavo.ElementsHub.Base.Aspects;

@@ -7,7 +7,6 @@ using Jalsavo.SeltaVex.Services.SystemCheck;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
-using Jalsavo.Sdk.Devices.Common.Services.DevicesScan;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -47,11 +47,11 @@ public static class MapperRegistration
     {
         TypeSerializationHelper.AddCustomSerializationByTypeName(
         "System.Windows.Point",
-        serialize: (_) =>
+        serializeFunction: (_) =>
         {
             throw new NotSupportedException("Converting from System.Windows.Point is not supported");
         },
-        deserialize: (serialized) =>
+        deserializeFunction: (serialized) =>
         {
             // For example, "\"3,4\"" gives Point(3, 4). A missing comma throws
             // IndexOutOfRangeException, and a non-integer such as "3.5" throws FormatException.
@@ -62,11 +62,11 @@ public static class MapperRegistration
 
         TypeSerializationHelper.AddCustomSerializationByTypeName(
         "System.Collections.Generic.List`1[[System.Windows.Point]]",
-        serialize: (_) =>
+        serializeFunction: (_) =>
         {
             throw new NotSupportedException("Converting from System.Collections.Generic.List`1[[System.Windows.Point]] is not supported");
         },
-        deserialize: (serialized) =>
+        deserializeFunction: (serialized) =>
         {
             // Input is a JSON array of "x,y" strings, such as ["1,2","3,4"]. JSON null gives an
             // empty list, and each entry is parsed like a single point.
@@ -82,11 +82,11 @@ public static class MapperRegistration
 
         TypeSerializationHelper.AddCustomSerializationByTypeName(
         "System.Windows.Point[]",
-        serialize: (_) =>
+        serializeFunction: (_) =>
         {
             throw new NotSupportedException("Converting from System.Windows.Point[] is not supported");
         },
-        deserialize: (serialized) =>
+        deserializeFunction: (serialized) =>
         {
             // This uses the same array format as the list converter. JSON null gives an empty
             // array instead of null.

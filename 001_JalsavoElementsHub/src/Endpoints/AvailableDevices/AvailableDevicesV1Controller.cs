@@ -1,11 +1,9 @@
 using Jalsavo.ElementsHub.Base.Aspects;
 using Jalsavo.ElementsHub.Business.Errors;
 using Jalsavo.ElementsHub.Endpoints.AvailableDevices.Satellite;
-using Jalsavo.Sdk.Devices.Business.Enums;
 using Jalsavo.Sdk.Devices.Business.Services.Devices;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Jalsavo.ElementsHub.Base.Services.Dtos;
 using Jalsavo.SeltaVex.Helpers;
 using AutoMapper;
 using Microsoft.Extensions.Options;
@@ -90,7 +88,7 @@ public class AvailableDevicesV1Controller : ControllerBase
         // "location" and "Location" both resolve.
         var prop = device.GetType().GetPropertyCaseInsensitive(propertyName);
         if (prop == null)
-            return new ApiNotFound(ErrorCodes.E3, $"Device property \"{propertyName}\" for device \"{id}\" not found.");
+            return new ApiNotFound(ErrorCodes.E3AvailableDeviceNotFound, $"Device property \"{propertyName}\" for device \"{id}\" not found.");
 
         // The raw property value is returned as object and serialized as-is, without AutoMapper,
         // so its JSON shape follows the device type.

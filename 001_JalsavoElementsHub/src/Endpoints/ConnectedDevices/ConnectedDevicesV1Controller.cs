@@ -113,9 +113,7 @@ public class ConnectedDevicesV1Controller : ControllerBase
     {
         try
         {
-            // Unlike the other actions, the id is passed through without lowercasing, so a
-            // mixed-case id here may not match one that was linked through POST.
-            var is_disconnected = await deviceService.DisconnectDevice(deviceId);
+            var is_disconnected = await deviceService.DisconnectDevice(deviceId.ToLowerInvariant());
             return Ok(is_disconnected);
         }
         catch (DeviceException exc)

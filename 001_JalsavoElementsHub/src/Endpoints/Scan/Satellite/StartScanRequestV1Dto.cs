@@ -17,5 +17,5 @@ public record StartScanRequestV1Dto
     /// <summary>
     /// Serial number. Null if unfiltered.
     /// </summary>
-    public string SerialNumberFilter { get; init; }
+    public string? SerialNumberFilter { get; init; }
 }
