@@ -73,4 +73,33 @@ public class HubHttpTests(WebApplicationFactory<Program> factory)
         Assert.True(await (await _client.DeleteAsync($"v1/devices/{deviceId.ToUpperInvariant()}")).Content.ReadFromJsonAsync<bool>());
         await AssertError(await _client.DeleteAsync($"v1/devices/{deviceId}"), HttpStatusCode.BadRequest, "E10");
     }
+
+    [Fact]
+    public async Task MeasurementTriggersOfAConnectedDeviceAreListed()
+    {
+        var deviceId = await _client.StartScanAndGetDeviceId("aesthetix-mock");
+        await _client.PostJson("v1/devices", new { deviceIdentifier = deviceId });
+
+        var trigger = Assert.Single((await _client.GetJson($"v1/devices/{deviceId}/measurement-triggers")).EnumerateArray());
+        Assert.Equal("measure", trigger.GetProperty("identifier").GetString());
+        await AssertError(await _client.GetAsync("v1/devices/unknown/measurement-triggers"), HttpStatusCode.NotFound, "E5");
+    }
+
+    [Fact]
+    public async Task TriggeredMeasurementComesBackAsRaeJsonOrRaeFile()
+    {
+        var deviceId = await _client.StartScanAndGetDeviceId("id-inline-mock");
+        await _client.PostJson("v1/devices", new { deviceIdentifier = deviceId });
+        var uri = $"v1/devices/{deviceId}/measurement-triggers";
+
+        var json = await _client.PostJson(uri, new { measurementKey = "measure", containerFormat = "raeJson" });
+        Assert.Equal("Mock Measurement", json[0].GetProperty("comp").GetProperty("name").GetString());
+
+        var raeFile = await _client.PostAsJsonAsync(uri, new { measurementKey = "measure", containerFormat = "raeBinary" });
+        Assert.EndsWith(".rae", raeFile.Content.Headers.ContentDisposition!.FileName);
+        using var archive = new System.IO.Compression.ZipArchive(await raeFile.Content.ReadAsStreamAsync());
+        Assert.Equal("measurements.json", Assert.Single(archive.Entries).Name);
+
+        await AssertError(await _client.PostAsJsonAsync(uri, new { measurementKey = "unknown", containerFormat = "raeJson" }), HttpStatusCode.NotFound, "E15");
+    }
 }
