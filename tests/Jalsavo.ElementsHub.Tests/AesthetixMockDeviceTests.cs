@@ -1,44 +1,33 @@
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
-using Jalsavo.Sdk.Devices.Business.Services.Devices;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesCommands;
-using Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
 
 namespace Jalsavo.ElementsHub.Tests;
 
 public class AesthetixMockDeviceTests
 {
-    private readonly DevicesService _devicesService;
-    private readonly DevicesScanService _scanService;
-    private readonly DevicesCommandsService _commandsService;
-
-    public AesthetixMockDeviceTests()
-    {
-        var services = new SdkServices();
-        (_devicesService, _scanService, _commandsService) = (services.Devices, services.Scans, services.Commands);
-    }
+    private readonly SdkServices _sdk = new();
 
     private async Task<ConnectedDevice> ConnectScannedDevice()
     {
-        await _scanService.StartScan(new StartScanRequest { DeviceClass = "aesthetix-mock" });
-        return await _devicesService.ConnectDevice(Assert.Single(_devicesService.GetAvailableDevices()).Identifier);
+        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix-mock" });
+        return await _sdk.Devices.ConnectDevice(Assert.Single(_sdk.Devices.GetAvailableDevices()).Identifier);
     }
 
     [Fact]
     public async Task MockIsScannedConnectedAndDisconnected()
     {
-        var scan = await _scanService.StartScan(new StartScanRequest { DeviceClass = "aesthetix-mock" });
-        var available = Assert.Single(_devicesService.GetAvailableDevices());
+        var scan = await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix-mock" });
+        var available = Assert.Single(_sdk.Devices.GetAvailableDevices());
         Assert.Equal("aesthetix-mock-aex8000000", available.Identifier);
 
-        var device = await _devicesService.ConnectDevice(available.Identifier);
-        Assert.Same(device, Assert.Single(_devicesService.GetConnectedDevices()));
+        var device = await _sdk.Devices.ConnectDevice(available.Identifier);
+        Assert.Same(device, Assert.Single(_sdk.Devices.GetConnectedDevices()));
 
-        Assert.True(await _devicesService.DisconnectDevice(available.Identifier));
-        Assert.Empty(_devicesService.GetConnectedDevices());
-        Assert.Equal(DeviceScanStatus.Finished, (await _scanService.StopScan(scan.Identifier))!.Status);
+        Assert.True(await _sdk.Devices.DisconnectDevice(available.Identifier));
+        Assert.Empty(_sdk.Devices.GetConnectedDevices());
+        Assert.Equal(DeviceScanStatus.Finished, (await _sdk.Scans.StopScan(scan.Identifier))!.Status);
     }
 
     [Fact]
@@ -56,7 +45,7 @@ public class AesthetixMockDeviceTests
     {
         var device = await ConnectScannedDevice();
 
-        var result = await _commandsService.ExecuteMeasurement(device, "measure", [new DeviceCommandParameter { Key = "metricIds", Value = new object[] { "gloss", "Haze" } }]);
+        var result = await _sdk.Commands.ExecuteMeasurement(device, "measure", [new DeviceCommandParameter { Key = "metricIds", Value = new object[] { "gloss", "Haze" } }]);
 
         Assert.Equal(MeasurementTypes.Container, result.Type);
         Assert.Equal(["gloss", "haze"], result.Components!.Select(c => c.Name));
@@ -70,7 +59,7 @@ public class AesthetixMockDeviceTests
     {
         var device = await ConnectScannedDevice();
 
-        var error = await Assert.ThrowsAsync<DeviceMeasureException>(() => _commandsService.ExecuteMeasurement(device, "measure"));
+        var error = await Assert.ThrowsAsync<DeviceMeasureException>(() => _sdk.Commands.ExecuteMeasurement(device, "measure"));
 
         Assert.Equal("E27", error.ErrorCode);
     }
@@ -80,7 +69,7 @@ public class AesthetixMockDeviceTests
     {
         var device = await ConnectScannedDevice();
 
-        var (data, mime) = await _commandsService.GetImage(device, "aspec", 50);
+        var (data, mime) = await _sdk.Commands.GetImage(device, "aspec", 50);
 
         Assert.Equal("image/bmp", mime);
         Assert.Equal("BM"u8.ToArray(), data[..2]);
