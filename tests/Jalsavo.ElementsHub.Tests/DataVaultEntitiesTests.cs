@@ -1,3 +1,4 @@
+using Jalsavo.DataVault.Entities.Base.Helpers;
 using Jalsavo.DataVault.Entities.Business.Helpers;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
@@ -58,5 +59,33 @@ public class DataVaultEntitiesTests
         Assert.Single(copy.Components![1].Components!);
         Assert.Equal(3, measurement.Components.Count);
         Assert.Equal(2, measurement.Components[2].Components!.Count);
+    }
+
+    [Fact]
+    public void DictionaryTreeKeepsPlainValuesAndNullableFields()
+    {
+        var tuple = new MeasurementComponentMetaTupleGenericDto
+        {
+            Meta = new MeasurementMetaGenericDto { Index = 2, MeasurementType = MeasurementTypes.Component },
+            Component = new MeasurementComponentGenericDto { Components = [new() { Data = new SingleMeasurementDataGenericDto { Value = 0.9 } }, new() { Data = new SingleMeasurementDataGenericDto { Value = new[] { 0.9, 0.92 } } }] }
+        };
+
+        var back = (MeasurementComponentMetaTupleGenericDto)GenericDictionaryConverters.FromDictionary(tuple.ToDictionary(), typeof(MeasurementComponentMetaTupleGenericDto));
+
+        Assert.Equal(2, back.Meta!.Index);
+        Assert.Equal(MeasurementTypes.Component, back.Meta.MeasurementType);
+        Assert.Equal(0.9, (double)((SingleMeasurementDataGenericDto)back.Component!.Components![0].Data!).Value!);
+        Assert.Equal([0.9, 0.92], ((IEnumerable<object>)((SingleMeasurementDataGenericDto)back.Component.Components[1].Data!).Value!).Cast<double>());
+    }
+
+    [Fact]
+    public void CustomDeserializersOfGenericTypesWithSeveralArgumentsStayApart()
+    {
+        TypeSerializationHelper.AddCustomSerialization<Dictionary<string, TimeSpan>>(_ => "", _ => "time spans");
+        TypeSerializationHelper.AddCustomSerialization<Dictionary<string, Guid>>(_ => "", _ => "guids");
+        TypeSerializationHelper.AddCustomSerializationByTypeName("Pairs`2[[System.String]], [[System.Guid]]", _ => "", _ => "pairs");
+
+        var otherVersion = typeof(Dictionary<string, Guid>).FullName!.Replace("Version=10.0.0.0", "Version=4.0.0.0");
+        Assert.Equal("guids", TypeSerializationHelper.DeserializeValue("{}", otherVersion));
     }
 }

@@ -54,14 +54,18 @@ public static class GenericDictionaryConverters
 			{
 				// Handle collections
 				var innerList = new List<object>();
-				// Each element becomes a dictionary; an element that is itself a list becomes a
-				// list of dictionaries.
+				// Each element becomes a dictionary, and an element that is itself a list becomes a
+				// list; numbers and strings are kept as they are.
 				foreach (var item in list)
 				{
 					// Handle arrays and lists within data points
 					if (item is IList innerItem)
 					{
-						innerList.Add(innerItem.Cast<object>().Select(ToDictionaryFromObject).ToList());
+						innerList.Add(innerItem.Cast<object>().Select(i => i is null or string || i.GetType().IsPrimitive ? i : ToDictionaryFromObject(i)).ToList());
+					}
+					else if (item is null or string || item.GetType().IsPrimitive)
+					{
+						innerList.Add(item);
 					}
 					else
 					{
@@ -144,7 +148,8 @@ public static class GenericDictionaryConverters
 
 			if (dict.TryGetValue(key, out var value) && value != null)
 			{
-				var propertyType = property.PropertyType;
+				// A nullable property is read as its underlying type.
+				var propertyType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
 
 				if (propertyType != null && propertyType.IsArray && !propertyType.IsGenericType)
 				{
@@ -179,7 +184,7 @@ public static class GenericDictionaryConverters
 					{
 						if (list != null)
 						{
-							list.Add(FromDictionary(item as Dictionary<string, object>, elementType));
+							list.Add(item is Dictionary<string, object> itemDict ? FromDictionary(itemDict, elementType) : item);
 						}
 					}
 					property.SetValue(obj, list);
@@ -198,7 +203,7 @@ public static class GenericDictionaryConverters
 
 					property.SetValue(obj, data);
 				}
-				else if (property.PropertyType.IsEnum)
+				else if (propertyType.IsEnum)
 				{
 					property.SetValue(obj, Enum.Parse(propertyType, value.ToString().ToUpperCamelCase()));
 				}
@@ -215,6 +220,11 @@ public static class GenericDictionaryConverters
 				else if (propertyType == typeof(TimeSpan) || propertyType == typeof(TimeSpan?))
 				{
 					property.SetValue(obj, TimeSpan.Parse(value.ToString()));
+				}
+				else if (propertyType == typeof(object))
+				{
+					// An untyped value, such as a measurement data value, is kept as it was stored.
+					property.SetValue(obj, value);
 				}
 				else if (!propertyType.IsPrimitive && propertyType != typeof(string))
 				{

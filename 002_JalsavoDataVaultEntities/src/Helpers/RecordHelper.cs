@@ -25,7 +25,7 @@ public static class RecordHelper
         foreach (var inputProperty in inProps)
         {
             var outputProperty = outProps.FirstOrDefault(p => p.Name == inputProperty.Name);
-            if (outputProperty != null)
+            if (outputProperty != null && outputProperty.CanWrite)
             {
                 // Values are assigned as they are, so reference-typed properties end up shared
                 // between input and output.

@@ -78,15 +78,16 @@ public static class TypeSerializationHelper
     private static string CleanTypeString(string input)
     {
         var previousResult = input;
-        // Strips assembly, version, culture and token from a single generic argument. For example,
-        // "List`1[[System.Double, System.Private.CoreLib, Version=..., Culture=neutral,
-        // PublicKeyToken=...]]" becomes "List`1[[System.Double]]".
-        string pattern = @"(\[\[.*?)(, [^,]+, Version=.+?)(, Culture=.+?)(, PublicKeyToken=.+?)?\]\]";
-        string newResult = Regex.Replace(previousResult, pattern, "$1]]");
+        // Strips assembly, version, culture and token from each generic argument. For example,
+        // "Dictionary`2[[System.String, System.Private.CoreLib, Version=..., Culture=neutral,
+        // PublicKeyToken=...],[System.Double, ...]]" becomes "Dictionary`2[[System.String],[System.Double]]".
+        string pattern = @"(, [^\[\],]+, Version=[^\[\],]+)(, Culture=[^\[\],]+)(, PublicKeyToken=[^\[\],]+)?(?=\])";
+        string newResult = Regex.Replace(previousResult, pattern, "");
 
-        pattern = @"(\[\[.*?\]\])(, \[\[.*?\]\])";
+        // Arguments written "[[A]], [[B]]" are joined without the space, as "[[A]],[[B]]".
+        pattern = @"(\[\[.*?\]\]), (\[\[.*?\]\])";
         while (Regex.IsMatch(newResult, pattern))
-            newResult = Regex.Replace(newResult, pattern, "$1$2");
+            newResult = Regex.Replace(newResult, pattern, "$1,$2");
 
         return newResult;
     }
