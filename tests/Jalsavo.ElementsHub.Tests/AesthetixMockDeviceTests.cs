@@ -1,4 +1,8 @@
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
 using Jalsavo.DataVault.Entities.Business.Measurements;
+using Jalsavo.Sdk.Devices.Aesthetix.Business;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.Sdk.Devices.Business.Errors;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
@@ -73,5 +77,55 @@ public class AesthetixMockDeviceTests
 
         Assert.Equal("image/bmp", mime);
         Assert.Equal("BM"u8.ToArray(), data[..2]);
+    }
+
+    [Fact]
+    public async Task FailedKernelScanDoesNotBlockTheNextScan()
+    {
+        // Here the kernel cannot start, so each scan fails and is dropped.
+        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix" });
+        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "aesthetix" });
+
+        Assert.Empty(_sdk.Scans.GetActiveScans());
+    }
+
+    [Fact]
+    public async Task KernelLinkStartsAfterAFailedStart()
+    {
+        var kernel = AesthetixKernelCommunications.Instance;
+        Assert.False(await kernel.StartCommunications());
+
+        var main = new TcpListener(IPAddress.Loopback, kernel.KernelMainPort);
+        var image = new TcpListener(IPAddress.Loopback, 45680);
+        main.Start();
+        image.Start();
+        try
+        {
+            Assert.True(await kernel.StartCommunications());
+            await kernel.Stop_Communications(false);
+        }
+        finally
+        {
+            main.Stop();
+            image.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task CalibrationTargetsAreReadInTheInvariantCulture()
+    {
+        var device = new AesthetixDevice(_sdk.Scans);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            await _sdk.Commands.ExecuteCommand(device, "updateCalibrationValues", [new DeviceCommandParameter { Key = "glossCalibrationTarget", Value = "92.5" }]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.Equal(92.5, device.KernelCommunications.GlossCalTarget);
     }
 }

@@ -117,11 +117,11 @@ public sealed class AesthetixDevice : ConnectedDevice
             case double[] dArr:
                 return dArr;
             case List<object> list:
-                return list.Select(Convert.ToDouble).ToArray();
+                return list.Select(item => Convert.ToDouble(item, CultureInfo.InvariantCulture)).ToArray();
             case object[] objArray:
-                return objArray.Select(Convert.ToDouble).ToArray();
-            // Only string and number entries are kept, and strings are parsed with the current
-            // culture. For example, ["1.5", 2, null] yields [1.5, 2] under an invariant culture.
+                return objArray.Select(item => Convert.ToDouble(item, CultureInfo.InvariantCulture)).ToArray();
+            // Only string and number entries are kept, and strings are parsed with the invariant
+            // culture. For example, ["1.5", 2, null] yields [1.5, 2].
             case JsonElement jsonElement when jsonElement.ValueKind == JsonValueKind.Array:
             {
                 var list = new List<double>();
@@ -129,7 +129,7 @@ public sealed class AesthetixDevice : ConnectedDevice
                     switch (item.ValueKind)
                     {
                         case JsonValueKind.String:
-                            if (double.TryParse(item.GetString(), out var parsedFromString))
+                            if (double.TryParse(item.GetString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedFromString))
                                 list.Add(parsedFromString);
                             break;
                         case JsonValueKind.Number:
@@ -176,22 +176,24 @@ public sealed class AesthetixDevice : ConnectedDevice
                     KernelCommunications.Send_Data(AesthetixKernelCommunications.COMMAND.CALIBRATION_REQUEST,
                         AesthetixKernelCommunications.SUBTYPE.WHITE, "");
 
-                    // On timeout this only logs, and the command still returns normally. The
-                    // caller gets no error.
+                    // On timeout this logs and throws, so the caller learns that calibration failed.
                     if (!await WaitForFlagAsync(() => KernelCommunications.CalibrationFinished, TimeSpan.FromMinutes(1)))
+                    {
                         Console.WriteLine("AesthetixDevice.Command " + commandKey + " Failed with timeout, " + string.Join(", ", (parameters ?? Array.Empty<DeviceCommandParameter>()).Select(parameter => parameter.Value)));
+                        throw new TimeoutException("AesthetixDevice.Command " + commandKey + " failed with timeout.");
+                    }
                 }
                 else if (calibrationType == "sgu")
                 {
                     KernelCommunications.Send_Data(AesthetixKernelCommunications.COMMAND.CALIBRATION_REQUEST,
                         AesthetixKernelCommunications.SUBTYPE.START, "");
 
-                    // If the first step times out, the method returns before the second step and
+                    // If the first step times out, the method throws before the second step and
                     // skips the final log line.
                     if (!await WaitForFlagAsync(() => KernelCommunications.CalibrationFinished, TimeSpan.FromMinutes(1)))
                     {
                         Console.WriteLine("AesthetixDevice.Command " + commandKey + " Failed with timeout, " + string.Join(", ", (parameters ?? Array.Empty<DeviceCommandParameter>()).Select(parameter => parameter.Value)));
-                        return;
+                        throw new TimeoutException("AesthetixDevice.Command " + commandKey + " failed with timeout.");
                     }
 
                     // The flag is reset between the two steps so the second wait depends only on
@@ -201,7 +203,10 @@ public sealed class AesthetixDevice : ConnectedDevice
                         AesthetixKernelCommunications.SUBTYPE.ASPEC, "");
 
                     if (!await WaitForFlagAsync(() => KernelCommunications.CalibrationFinished, TimeSpan.FromMinutes(1)))
+                    {
                         Console.WriteLine("AesthetixDevice.Command " + commandKey + " Failed with timeout, " + string.Join(", ", (parameters ?? Array.Empty<DeviceCommandParameter>()).Select(parameter => parameter.Value)));
+                        throw new TimeoutException("AesthetixDevice.Command " + commandKey + " failed with timeout.");
+                    }
                 }
 
                 break;
@@ -216,12 +221,12 @@ public sealed class AesthetixDevice : ConnectedDevice
                 var rad = parametersList?.FirstOrDefault(p => p.Key == "radianceFactor")?.Value;
                 var height = parametersList?.FirstOrDefault(p => p.Key == "heightCalibrationTarget")?.Value;
 
-                // Each target accepts a double, a numeric string parsed with the current culture,
+                // Each target accepts a double, a numeric string parsed with the invariant culture,
                 // or a numeric JsonElement. Anything else, including a missing key, keeps the
                 // previous value, so all four values are always sent.
                 KernelCommunications.GlossCalTarget = gloss is double d
                     ? d
-                    : gloss is string s && double.TryParse(s, out var parsed)
+                    : gloss is string s && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed)
                         ? parsed
                         : gloss is JsonElement j1 && j1.ValueKind == JsonValueKind.Number && j1.TryGetDouble(out var parsed1)
                             ? parsed1
@@ -229,7 +234,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
                 KernelCommunications.VisualContrastCalTarget = vc is double d2
                     ? d2
-                    : vc is string s2 && double.TryParse(s2, out var parsed2)
+                    : vc is string s2 && double.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed2)
                         ? parsed2
                         : vc is JsonElement j2 && j2.ValueKind == JsonValueKind.Number && j2.TryGetDouble(out var parsed3)
                             ? parsed3
@@ -237,7 +242,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
                 KernelCommunications.RadianceFactor = rad is double d3
                     ? d3
-                    : rad is string s3 && double.TryParse(s3, out var parsed4)
+                    : rad is string s3 && double.TryParse(s3, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed4)
                         ? parsed4
                         : rad is JsonElement j3 && j3.ValueKind == JsonValueKind.Number && j3.TryGetDouble(out var parsed5)
                             ? parsed5
@@ -245,7 +250,7 @@ public sealed class AesthetixDevice : ConnectedDevice
 
                 KernelCommunications.HeightCalTarget = height is double d4
                     ? d4
-                    : height is string s4 && double.TryParse(s4, out var parsed6)
+                    : height is string s4 && double.TryParse(s4, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed6)
                         ? parsed6
                         : height is JsonElement j4 && j4.ValueKind == JsonValueKind.Number && j4.TryGetDouble(out var parsed7)
                             ? parsed7
@@ -331,10 +336,11 @@ public sealed class AesthetixDevice : ConnectedDevice
         var sourceKey = sourceKeyRaw.ToLower().ToUpperCamelCase();
 
         var exposure = exposureTimeMilliseconds ?? _storedExposureTime;
-        // Exposure is resent only when it differs from the stored value by more than 0.1 ms, so
-        // small jitter in requested values does not produce repeated settings requests. A null
-        // request keeps the stored value, and the stored value starts at 50 ms.
-        if (Math.Abs(exposure - _storedExposureTime) > 0.1)
+        // Exposure is resent when it differs from the stored value by more than 0.1 ms, so small
+        // jitter in requested values does not produce repeated settings requests, and when it is
+        // requested for another source than the last one, whose camera has not received it. A
+        // null request keeps the stored value, and the stored value starts at 50 ms.
+        if (Math.Abs(exposure - _storedExposureTime) > 0.1 || (exposureTimeMilliseconds != null && _storedSourceKey != sourceKey))
         {
             // The settings are sent before live view is started or restarted, so the new exposure
             // applies to the next frame for this source. Any source key other than "Aspec" or

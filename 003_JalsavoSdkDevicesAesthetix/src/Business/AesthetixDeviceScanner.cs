@@ -61,9 +61,12 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
             }
 
             // Set before the awaited start so a concurrent call sees it; a failed start returns
-            // false and leaves it set until a stop clears it.
+            // false and clears it, so a later start is not refused.
             _isScanning = true;
-            return await StartScanImplementation();
+            var started = await StartScanImplementation();
+            if (!started)
+                _isScanning = false;
+            return started;
         }
 
         protected override async Task<bool> StopScanProcess()
@@ -94,8 +97,9 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
                 // Kills any running instance (only one instance is supported), By default we let the SDK instance start its own process.
                 if (AesthetixKernelCommunications.Instance is { KernelClosed: false })
                 {
-                    // Closes the previous kernel process so the following start-up can launch its
+                    // Ends the previous kernel process so the following start-up can launch its
                     // own.
+                    AesthetixKernelCommunications.Instance.KernelProcess?.Kill();
                     AesthetixKernelCommunications.Instance.KernelProcess?.Close();
                 }
 
@@ -167,9 +171,10 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business
             }
             else
             {
-                // Timing out resets status to Idle and clears the scan flag but raises neither
-                // DeviceLost nor ScanTerminated.
+                // Timing out resets status to Idle, clears the scan flag and raises
+                // ScanTerminated, but not DeviceLost.
                 await StopScanImplementation();
+                ScanTerminated?.Invoke(this, EventArgs.Empty);
                 return false;
             }
 

@@ -382,6 +382,13 @@ public partial class AesthetixKernelCommunications
             var kernelMainEndPoint = new IPEndPoint(IPAddress.Parse(KernelAddress), KernelMainPort);
             var kernelImageEndPoint = new IPEndPoint(IPAddress.Parse(KernelAddress), _kernelImagePort);
 
+            // The sockets of an earlier start are closed, which also ends their receive threads,
+            // and its error status is cleared, so only this start's result counts.
+            _kernelMainSocket?.Close();
+            _kernelImageSocket?.Close();
+            KernelMainSocketErrorStatus = null;
+            KernelImageSocketErrorStatus = null;
+
             _kernelMainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             _kernelImageSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
@@ -412,12 +419,16 @@ public partial class AesthetixKernelCommunications
             {
                 _ = AsyncHelper.RunInThread(() => Wait_For_Image_Data(_kernelImageSocket));
             }
-            // Start fails if either socket failed, but a receive thread for the other socket may
-            // already be running.
+            // Start fails if either socket failed. Both sockets are then closed, which ends a
+            // receive thread already running for the other socket, and dropped, so sending
+            // stays silent until the next start.
             if (KernelMainSocketErrorStatus != null || KernelImageSocketErrorStatus != null)
             {
                 if(KernelMainSocketErrorStatus != null) RLog.Error(KernelMainSocketErrorStatus, "Aesthetix KernelMainSocket communication start failed.");
                 if (KernelImageSocketErrorStatus != null) RLog.Error(KernelImageSocketErrorStatus, "Aesthetix KernelImageSocket communication start failed.");
+                _kernelMainSocket.Close();
+                _kernelImageSocket.Close();
+                _kernelMainSocket = _kernelImageSocket = null;
 
                 return Task.FromResult(false);
             }
@@ -625,10 +636,9 @@ public partial class AesthetixKernelCommunications
 
                             var inputPacket = packet;
                             var inputBytes = retainedReceiveData.ToArray();
-                            // The packet and payload are copied into locals before capture, so
-                            // each dispatched handler keeps its own message while the loop reuses
-                            // its buffers.
-                            _ = AsyncHelper.RunInThread(() => Kiss_Communications_Command_Tree(inputPacket, inputBytes));
+                            // Each message is handled on this thread before the next is decoded,
+                            // so a measurement's START is always handled before its FINISHED.
+                            Kiss_Communications_Command_Tree(inputPacket, inputBytes);
                             retainedReceiveData.Clear();
                         }
                     }
@@ -759,7 +769,7 @@ public partial class AesthetixKernelCommunications
                         while (size < Datasize)
                         {
                             iar = socket.BeginReceive(imageState.SBuffer, size, Datasize - size, SocketFlags.None, null, imageState);
-                            iar.AsyncWaitHandle.WaitOne(3000, true);
+                            success = iar.AsyncWaitHandle.WaitOne(3000, true);
                             if (!success)
                                 break;
                             size += socket.EndReceive(iar);
@@ -1489,9 +1499,11 @@ public partial class AesthetixKernelCommunications
 
         // The kernel finds its imaging library through these variables, which are set for the
         // child process only.
-        KernelProcess.StartInfo.Environment.Add("HALCONROOT", halconDirectory);
-        KernelProcess.StartInfo.Environment.Add("HALCONARCH", "x64-win64");
-        KernelProcess.StartInfo.Environment.Add("PATH", Path.Combine(halconDirectory, "bin", "x64-win64"));
+        // They replace inherited values, and the library folder goes in front of the inherited
+        // search path.
+        KernelProcess.StartInfo.Environment["HALCONROOT"] = halconDirectory;
+        KernelProcess.StartInfo.Environment["HALCONARCH"] = "x64-win64";
+        KernelProcess.StartInfo.Environment["PATH"] = Path.Combine(halconDirectory, "bin", "x64-win64") + Path.PathSeparator + KernelProcess.StartInfo.Environment["PATH"];
 
         KernelProcess.StartInfo.WorkingDirectory = Path.Combine(Environment.CurrentDirectory, "Aesthetix_Kernel", "bin");
         KernelProcess.StartInfo.FileName = Path.Combine(KernelProcess.StartInfo.WorkingDirectory, "Aesthetix.exe");
@@ -1521,6 +1533,7 @@ public partial class AesthetixKernelCommunications
         // Re-direct the and output and error so we can view in our log if necessary
         KernelClosed = false;
         // When the process exits, KernelProcess is cleared and the kernel is marked closed.
+        KernelProcess.EnableRaisingEvents = true;
         KernelProcess.Exited += (_, _) =>
         {
             KernelClosed = true;
@@ -1534,7 +1547,7 @@ public partial class AesthetixKernelCommunications
             if (KernelClosed || string.IsNullOrEmpty(e.Data)) { return; }
             RLog.Error("Aesthetix error data received: " + e.Data);
             kernelError = true;
-            KernelProcess.Close();
+            KernelProcess?.Close();
             KernelClosed = true;
         };
 
@@ -1567,8 +1580,8 @@ public partial class AesthetixKernelCommunications
         // Wait for launch
         int count = 0;
         var currentStage = "";
-        // Waits until the kernel prints "STAGE 3 :: COMMS READY" or writes to standard error. The
-        // limit is counted in passes of 300 ms, so 15,000 passes comes to 4,500 seconds.
+        // Waits until the kernel prints "STAGE 3 :: COMMS READY" or writes to standard error, for
+        // up to 15 seconds counted in passes of 300 ms. Standard error output fails the start.
         while (kernelStartUp && !kernelError)
         {
             if(KernelStage != currentStage)
@@ -1578,7 +1591,7 @@ public partial class AesthetixKernelCommunications
             }
             
 
-            count++;
+            count += 300;
             Thread.Sleep(300);
             if (count >= 15 * 1000)
             {
@@ -1586,6 +1599,9 @@ public partial class AesthetixKernelCommunications
                 throw new DeviceConnectException("Kernel Start Error Timeout");
             }
         }
+
+        if (kernelError)
+            throw new DeviceConnectException("Kernel Start Error");
     }
 
     #region Send Command

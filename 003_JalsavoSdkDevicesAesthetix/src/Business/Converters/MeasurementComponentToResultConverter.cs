@@ -53,10 +53,10 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
             {
                 if (prop.CustomAttributes.Any(a => a.AttributeType == typeof(DbInfo)))
                 {
-                    // Properties left null on the source are counted as passed, and the comparison
-                    // uses Equals, so reference types without value equality (images, lists, plot
-                    // data) fail unless they are the same instance.
-                    if (prop.GetValue(result) == null || prop.GetValue(result).Equals(prop.GetValue(t2)))
+                    // Properties left null on the source are counted as passed. The others are
+                    // compared in the form they are stored in, so images, lists and plot data
+                    // compare by content rather than by instance.
+                    if (prop.GetValue(result) == null || StoredForm(prop, result) == StoredForm(prop, t2))
                     {
                         logging.Add($"Passed: {prop?.Name}");
                     }
@@ -70,6 +70,19 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
             // The self-check passes only when no DbInfo property logged a failure; a model with no
             // DbInfo properties passes.
             return !logging.Any(l => l.StartsWith("Failed:", StringComparison.Ordinal));
+        }
+
+        /// <summary>
+        /// The JSON of a property's value as it is stored in a measurement component
+        /// </summary>
+        /// <param name="prop">The property with the DbInfo attribute</param>
+        /// <param name="result">The model to take the value from</param>
+        /// <returns>The stored form of the value</returns>
+        private static string StoredForm(PropertyInfo prop, CompositeResult result)
+        {
+            MeasurementComponent component = new MeasurementComponent();
+            AddValue(component, prop.GetCustomAttribute<DbInfo>(), prop, result);
+            return JsonConvert.SerializeObject(component);
         }
 
         /// <summary>
@@ -102,12 +115,12 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
         /// <param name="measurementMeta">The meta to covnert</param>
         /// <param name="measurementComponent">The components to convert</param>
         /// <param name="resultIn">The model to be updated</param>
-        public static void ConvertToResult(MeasurementMeta measurementMeta, MeasurementComponent measurementComponent, CompositeResult resultIn)
+        /// <returns>Whether both passes succeeded; on false resultIn may be partly populated</returns>
+        public static bool ConvertToResult(MeasurementMeta measurementMeta, MeasurementComponent measurementComponent, CompositeResult resultIn)
         {
-            // The status flags are not acted on, so a failed pass leaves resultIn partly populated
-            // with no signal to the caller.
             bool status1 = PopulateResultFromMeasurementMeta(measurementMeta, resultIn);
             bool status2 = PopulateResultFromMeasurementComponents(measurementComponent, resultIn);
+            return status1 && status2;
         }
 
         /// <summary>
