@@ -152,9 +152,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     else
                     {
                         IdInlineProcessing.RoiTransmittanceMeasurementData![imageCount][roiCount] = new int[(int)currentDevice.MeasurementAreaSizeData[2] * (int)currentDevice.MeasurementAreaSizeData[3]];
-                        for (int i = (int)currentDevice.MeasurementAreaSizeData[1]; i < (int)currentDevice.MeasurementAreaSizeData[3]; i++)
+                        for (int i = (int)currentDevice.MeasurementAreaSizeData[1]; i < (int)currentDevice.MeasurementAreaSizeData[1] + (int)currentDevice.MeasurementAreaSizeData[3]; i++)
                         {
-                            Array.Copy(inputBuffer, (i * IdInlineProcessing.CameraWidth + (int)currentDevice.MeasurementAreaSizeData[0]), IdInlineProcessing.RoiTransmittanceMeasurementData![imageCount][roiCount], (int)currentDevice.MeasurementAreaSizeData[2] * (count), (int)currentDevice.MeasurementAreaSizeData[3]);
+                            Array.Copy(inputBuffer, (i * IdInlineProcessing.CameraWidth + (int)currentDevice.MeasurementAreaSizeData[0]), IdInlineProcessing.RoiTransmittanceMeasurementData![imageCount][roiCount], (int)currentDevice.MeasurementAreaSizeData[2] * (count), (int)currentDevice.MeasurementAreaSizeData[2]);
                             count++;
                         }
                     }
@@ -162,7 +162,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 

@@ -39,10 +39,11 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         {
             try
             {
+                DeviceList.Clear();
                 foreach (var discoveredDevice in DeviceFactory.Discover())
                 {
-                    // Only devices with this vendor string are kept. Each call appends again, so
-                    // repeated discovery can add the same camera twice.
+                    // Only devices with this vendor string are kept. Each call replaces the list,
+                    // so repeated discovery lists each camera once.
                     if(discoveredDevice[DiscoveryProperties.DeviceVendor] == "FILTER")
                         DeviceList.Add(discoveredDevice);
                 }
@@ -63,7 +64,9 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         public static Task OpenCamera(int cameraIndex)
         {
             // cameraIndex must be a valid position in DeviceList, filled by DiscoverCameras;
-            // otherwise this throws.
+            // otherwise this throws. A camera that is still open is stopped first, so the new one
+            // gets its own stream.
+            StopCamera();
             _selectedDevice = (DiscoveryInformation)DeviceList[cameraIndex];
             _selectedDevice.SetParameter("PixelFormat", "0"); //fixes memory allocation error with Mono12 pixel format
             _activeCamera = DeviceFactory.Open(_selectedDevice, AcquisitionStack.PreferVin);
@@ -129,9 +132,13 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         /// </summary>
         public static void StopCamera()
         {
-            // Acquisition is aborted before CloseCamera disposes the stream and device.
-            _activeCameraStream?.Abort();
-            CloseCamera();
+            // Acquisition is aborted before CloseCamera disposes the stream and device. The grab
+            // lock keeps this from happening while a frame is being copied.
+            lock (_imageGrabLockObject)
+            {
+                _activeCameraStream?.Abort();
+                CloseCamera();
+            }
         }
 
         /// <summary>
@@ -145,6 +152,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             _deviceNodeMap = null;
             _activeCamera = null;
             _activeCameraStream = null;
+            _timer.Elapsed -= TimerElapsed;
             IdInlineConfiguration.RemoteMode = false;
             CameraOpen = false;
         }
@@ -160,7 +168,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 ((FloatNode)_deviceNodeMap["ExposureTime"]).Value = float.Parse(value);
             IdInlineProcessing.CameraIntegrationTime = value;
             if (DeviceConfiguration != null)
-                DeviceConfiguration.IntegrationTime = int.Parse(value);
+                DeviceConfiguration.IntegrationTime = (int)float.Parse(value);
         }
 
         private static void TimerElapsed(object sender, ElapsedEventArgs e)
@@ -186,8 +194,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 try
                 {
                     // Up to eleven trigger attempts run (counter 10 down to 0). The throw on the
-                    // last failed attempt is caught below, so callers get an empty array rather
-                    // than an exception.
+                    // last failed attempt, like any error of the stream, reaches the caller.
                     while (superbreaker>=0)
                     {
                         // Each attempt sends a new software trigger, because trigger mode is on
@@ -208,11 +215,12 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                         }
                         superbreaker--;
                     }
-                    return (IdInlineProcessing.RawImageBuffer, "image/png");
+                    // The buffer holds the raw pixels, not an encoded image.
+                    return (IdInlineProcessing.RawImageBuffer, "application/octet-stream");
                 }
-                catch (Exception ex)
-                {                   
-                    return (Array.Empty<byte>(), "image/png");
+                catch (Exception)
+                {
+                    throw;
                 }
             }
         }

@@ -35,14 +35,16 @@ namespace Jalsavo.Sdk.Devices.Id.Business
         {
             try
             {
-                // A null device becomes one with zeroed crop and area arrays and a PixelsPerMm of
-                // 0, so the ROI sizes below come out as 0 or negative.
+                // A null device becomes one with zeroed crop and area arrays that keeps the current
+                // scale and integration time, so the ROI sizes below keep their values.
                 if (device == null)
                 {
                     device = new IdtxDevice
                     {
                         ImageCropData = new int[4],
                         MeasurementAreaSizeData = new double[4],
+                        PixelsPerMm = _pixelsPerMm,
+                        IntegrationTime = (int)double.Parse(IdInlineProcessing.CameraIntegrationTime),
                     };
                 }
                 var config = device;
@@ -80,13 +82,16 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 for(int i=0; i< 10; i++)
                 {
                     // Each pair is stored as {ASTM value, raw value}. A parse error, or fewer than
-                    // ten inputs, ends the loop silently, and pairs filled before that point are
-                    // kept.
+                    // ten inputs, ends the loop and reaches the caller, and pairs filled before
+                    // that point are kept.
                     if(inputValues[i].AstmValue != null && inputValues[i].RawIdValue!=null && inputValues[i].AstmValue!="-.-" && inputValues[i].RawIdValue != "-.-")
                     device.AstmCorrectionPoints[i] = new double[] { double.Parse(inputValues[i].AstmValue), double.Parse(inputValues[i].RawIdValue) };
                 }
             }
-            catch {}
+            catch
+            {
+                throw;
+            }
         }
         
         /// <summary>

@@ -165,11 +165,10 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                         for (var i = 0; i < IdInlineProcessing.RoiWavinessTempData[imgNum][roiNum].Length; i++)
                         {
-                            if (imgNum != 0)
+                            if (imgNum != 0 && i == 0)
                             {
-                                // The change between consecutive images is added inside the sample
-                                // loop, so each image pair adds the same amount once per sample.
-                                // The repeated division below works on this inflated total.
+                                // The change between consecutive images is added once per image
+                                // pair, at the first sample.
                                 roiWavinessTareHoldingOffset[roiNum] +=
                                     Math.Abs(
                                         IdInlineCalculations.StdDev(IdInlineProcessing
@@ -186,14 +185,12 @@ namespace Jalsavo.Sdk.Devices.Id.Business
 
                 for (var roiNum = 0; roiNum < IdInlineProcessing.NumberOfIdRois; roiNum++)
                 {
+                    // The offset is the mean change over the (numberOfImages - 1) image pairs. A
+                    // single tare image has no pair, so its offset stays 0.
+                    if (numberOfImages > 1)
+                        roiWavinessTareHoldingOffset[roiNum] /= (numberOfImages - 1);
                     for (int i = 0; i < IdInlineProcessing.RoiWavinessTareData[roiNum].Length; i++)
                     {
-                        // This division runs once per sample, not once per ROI, so the offset is
-                        // divided by (numberOfImages - 1) as many times as the profile has
-                        // samples. With three images and a 100-sample profile it is divided by 2 a
-                        // hundred times. With a single tare image the divisor is zero and the
-                        // offset becomes NaN or stays 0.
-                        roiWavinessTareHoldingOffset[roiNum] /= (numberOfImages - 1);
                         IdInlineProcessing.RoiWavinessTareData[roiNum][i] /= numberOfImages;
                     }
 
@@ -256,8 +253,8 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             IdInlineProcessing.RoiMtfData = new double[IdInlineProcessing.NumberOfIdRois][];
             
             
-            // Any failure is logged and swallowed. The caller then gets the result with whatever
-            // components were already added, possibly none, instead of an exception.
+            // Any failure is logged, the local state is reset and the exception reaches the
+            // caller.
             try
             {
                 if (expose)
@@ -515,6 +512,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 averagesVertical = new double[4];
                 vertRoiCounter = 0;
                 horzRoiCounter = 0;
+                throw;
             }
 
             return result;

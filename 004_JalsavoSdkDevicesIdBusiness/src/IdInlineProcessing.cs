@@ -53,8 +53,8 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             // Each index writes only its own slot, so the parallel loop needs no locking.
             Parallel.For(0, length, index =>
             {
-                // Combine two bytes into one short (16-bit) value
-                outputValues[index] = BitConverter.ToInt16(input, index * 2);
+                // Combine two bytes into one unsigned short (16-bit) value
+                outputValues[index] = BitConverter.ToUInt16(input, index * 2);
             });
 
             return outputValues;
@@ -350,8 +350,8 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     {
                         // A 10-bit reading of 800 or more is treated as saturated. The time is cut
                         // by a factor of 10 and clamped to the floor. For example, 60 becomes 6,
-                        // and then 1.
-                        if (averagesBrightness >= 800)
+                        // and then 1. At the floor nothing changes, so the cool-down runs out.
+                        if (averagesBrightness >= 800 && int.Parse(CameraIntegrationTime) > minIntegrationTime)
                         {
                             CameraIntegrationTime = (Math.Round(double.Parse(CameraIntegrationTime) / 10, 0)).ToString();
                             if (int.Parse(CameraIntegrationTime) <= minIntegrationTime)
@@ -367,7 +367,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                         // The same coarse cut at 12 bits, with 4000 treated as saturated. This
                         // branch also runs for any bit depth other than 10, in which case
                         // minIntegrationTime is 36.
-                        if (averagesBrightness >= 4000)
+                        if (averagesBrightness >= 4000 && int.Parse(CameraIntegrationTime) > minIntegrationTime)
                         {
                             CameraIntegrationTime = (Math.Round(double.Parse(CameraIntegrationTime) / 10, 0)).ToString();
                             if (int.Parse(CameraIntegrationTime) <= minIntegrationTime)
@@ -381,12 +381,11 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     coolDown--;
                 }
                 // Proportional step. For example, at 10 bits with a time of 60 and a reading of
-                // 350, the new time is 60 * 700 / 350 = 120. This step assumes the last reading
-                // was not zero.
+                // 350, the new time is 60 * 700 / 350 = 120. A dark reading of zero counts as 1.
                 double integrationTime = int.Parse(CameraIntegrationTime);
                 if (CameraBitsPerPixel == 10)
                 {
-                    integrationTime = Math.Round((700.0 / averagesBrightness) * integrationTime, 0, MidpointRounding.AwayFromZero);
+                    integrationTime = Math.Round((700.0 / Math.Max(averagesBrightness, 1)) * integrationTime, 0, MidpointRounding.AwayFromZero);
                 }
                 else if (CameraBitsPerPixel == 12)
                 {
@@ -419,7 +418,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                     {
                         if (averagesBrightness < 700 - deviation || averagesBrightness > 700 + deviation)
                         {
-                            integrationTime = Math.Round((700.0 / averagesBrightness) * integrationTime, 0, MidpointRounding.AwayFromZero);
+                            integrationTime = Math.Round((700.0 / Math.Max(averagesBrightness, 1)) * integrationTime, 0, MidpointRounding.AwayFromZero);
                             IdInlineCommunications.Set_Integration_Time(((int)integrationTime).ToString());
                             coolDown = coolDownAmount;
                         }

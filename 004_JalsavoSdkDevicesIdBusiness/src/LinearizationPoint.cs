@@ -46,7 +46,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 if (_astmValue == value) return;
 
                 _astmValue = value;
-                RaisePropertyChanged("ASTM_Value");
+                RaisePropertyChanged(nameof(AstmValue));
             }
         }
 
@@ -64,7 +64,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 if (_rawIdValue == value) return;
 
                 _rawIdValue = value;
-                RaisePropertyChanged("Raw_ID_Value");
+                RaisePropertyChanged(nameof(RawIdValue));
             }
         }
 

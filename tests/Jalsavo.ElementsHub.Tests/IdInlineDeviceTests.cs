@@ -1,4 +1,5 @@
 using Jalsavo.DataVault.Entities.Business.Measurements;
+using Jalsavo.Sdk.Devices.Id.Business;
 using Jalsavo.Sdk.Devices.Business.Services.DevicesScan.Entities;
 
 namespace Jalsavo.ElementsHub.Tests;
@@ -49,5 +50,51 @@ public class IdInlineDeviceTests
 
         Assert.Equal(MeasurementTypes.DeviceInformation, tare.Type);
         Assert.True(await _sdk.Devices.DisconnectDevice(available.Identifier));
+    }
+
+    [Fact]
+    public async Task CameraIsListedOnceAndDeliversRawFramesUntilStopped()
+    {
+        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "id-inline" });
+        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "id-inline" });
+        Assert.Single(IdInlineCommunications.DeviceList);
+
+        var available = Assert.Single(_sdk.Devices.GetAvailableDevices());
+        await _sdk.Devices.ConnectDevice(available.Identifier);
+        IdInlineCommunications.Set_Integration_Time("1850.5");
+        Assert.Equal(1850, IdInlineCommunications.DeviceConfiguration.IntegrationTime);
+        Assert.Equal("application/octet-stream", IdInlineCommunications.GetImageData().ContentType);
+
+        await _sdk.Devices.DisconnectDevice(available.Identifier);
+        Assert.ThrowsAny<Exception>(() => IdInlineCommunications.GetImageData());
+    }
+
+    [Fact]
+    public void FramesAreReadAsUnsignedPixelsAndTheMeasurementAreaRowByRow()
+    {
+        Assert.Equal([65535, 1], IdInlineProcessing.Process_the_Image([0xFF, 0xFF, 0x01, 0x00]));
+
+        var width = IdInlineProcessing.CameraWidth;
+        var frame = Enumerable.Range(0, width * IdInlineProcessing.CameraHeight).ToArray();
+        var device = new IdtxDevice { TransmissionRoiLocations = [.. Enumerable.Repeat(new[] { 0, 0 }, 7)], MeasurementAreaSizeData = [10, 20, 30, 5] };
+        IdInlineProcessing.RoiTransmittanceMeasurementData = new int[1][][];
+
+        IdInlineCalculations.GatherTransmissionData(frame, 0, device);
+
+        var area = Enumerable.Range(20, 5).SelectMany(row => Enumerable.Range(row * width + 10, 30));
+        Assert.Equal(area, IdInlineProcessing.RoiTransmittanceMeasurementData[0][6]);
+    }
+
+    [Fact]
+    public void LinearizationPointNamesTheChangedProperty()
+    {
+        var point = new LinearizationPoint();
+        var changed = new List<string?>();
+        point.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        point.AstmValue = "1.5";
+        point.RawIdValue = "1.4";
+
+        Assert.Equal([nameof(LinearizationPoint.AstmValue), nameof(LinearizationPoint.RawIdValue)], changed);
     }
 }

@@ -106,9 +106,8 @@ namespace Jalsavo.Sdk.Devices.Id.Business.IdInline
                 // returned bytes are PNG data whatever format the frame arrived in.
                 encoder.Frames.Add(BitmapFrame.Create(CreateBitmapImageWithCrop(result.Item1)));
                 encoder.Save(stream);
-                // The tuple's second item is kept as returned by GetImageData, so the MIME type
-                // reported alongside the PNG bytes is whatever that call set.
-                result.Item1 = stream.ToArray();
+                // The raw frame's type is replaced by that of the PNG bytes.
+                result = (stream.ToArray(), "image/png");
             }
             
             // SpinUntil with a condition that is already true returns true at once, so the encoded
@@ -148,16 +147,17 @@ namespace Jalsavo.Sdk.Devices.Id.Business.IdInline
                             switch (item.Key)
                             {
                                 case "align":
-                                    // Convert.ToBoolean throws a FormatException for text other
-                                    // than "true" or "false" in any casing, and treats null as
-                                    // false.
-                                    align = Convert.ToBoolean(item.Value);
+                                    // The value is read as text, so a JSON value from the hub
+                                    // reads as well as a bool. Convert.ToBoolean throws a
+                                    // FormatException for text other than "true" or "false" in
+                                    // any casing, and treats null as false.
+                                    align = Convert.ToBoolean(item.Value?.ToString());
                                     break;
                                 case "expose":
-                                    expose = Convert.ToBoolean(item.Value);
+                                    expose = Convert.ToBoolean(item.Value?.ToString());
                                     break;
                                 case "include-attachments":
-                                    isIncludeAttachments = Convert.ToBoolean(item.Value);
+                                    isIncludeAttachments = Convert.ToBoolean(item.Value?.ToString());
                                     break;
                             }
                         }
