@@ -125,6 +125,13 @@ public class DevicesService : IDevicesService, ILifecycle
                 "Unable to connect device. Device is not available.");
         }
 
+        // A device that is already connected is returned as it is, so it is not opened twice.
+        ConnectedDevice? alreadyConnected = GetConnectedDevice(identifier);
+        if (alreadyConnected != null)
+        {
+            return alreadyConnected;
+        }
+
         // The device is built with this service as its ILifecycle. An unregistered class throws
         // DeviceConnectException here, before anything is stored.
         ConnectedDevice connectedDevice = _devicesFactory.CreateDevice(device.DeviceClass, this);

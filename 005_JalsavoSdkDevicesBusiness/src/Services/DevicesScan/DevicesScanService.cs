@@ -84,9 +84,12 @@ public class DevicesScanService : IDevicesScanService, ILifecycle
             // match no scan.
             started = await scanner.StartScan(newScan.Identifier, newScan.ScanFilter);
         }
-        catch (DeviceException)
+        catch (Exception)
         {
+            // A scan whose start throws is detached and dropped from tracking before the error
+            // reaches the caller.
             UnregisterScannerEvents(scanner);
+            _activeScans = _activeScans.Remove(newScan.Identifier);
             throw;
         }
 
