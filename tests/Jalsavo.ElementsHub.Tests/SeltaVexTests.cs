@@ -1,3 +1,4 @@
+using System.Globalization;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Services.SystemCheck;
 using Jalsavo.SeltaVex.Services.SystemCheck.CheckRepository;
@@ -50,5 +51,22 @@ public class SeltaVexTests
         Assert.False(passed);
         Assert.Equal([SystemCheckStatus.Passed, SystemCheckStatus.Failed], results.Select(r => r.Status));
         Assert.True(await service.RunChecks(service.SpawnSystemCheckRun(typeof(PassingCheck))));
+    }
+
+    [Fact]
+    public void UtcStringsAreIso8601WhateverTheCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            var time = new DateTimeOffset(2024, 11, 29, 17, 0, 0, 123, TimeSpan.FromHours(2));
+            Assert.Equal("2024-11-29T15:00:00Z", time.ToUtcString());
+            Assert.Equal("2024-11-29T15:00:00.123Z", time.ToUtcStringWithMilliseconds());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

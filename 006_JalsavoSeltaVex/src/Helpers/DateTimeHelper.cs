@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace Jalsavo.SeltaVex.Helpers
 {
     /// <summary>
@@ -46,7 +48,8 @@ namespace Jalsavo.SeltaVex.Helpers
         public static string ToUtcString(this DateTimeOffset dateTimeOffset)
         {
             // Converted first so the literal Z is accurate: 15:00 at +02:00 prints as 13:00:00Z.
-            return dateTimeOffset.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+            // The invariant culture keeps the Gregorian year and the ':' separator.
+            return dateTimeOffset.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -64,7 +67,7 @@ namespace Jalsavo.SeltaVex.Helpers
         public static string ToUtcStringWithMilliseconds(this DateTimeOffset dateTimeOffset)
         {
             // fff truncates rather than rounds, so 123.9 ms prints as .123.
-            return dateTimeOffset.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            return dateTimeOffset.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
         }
 
     }

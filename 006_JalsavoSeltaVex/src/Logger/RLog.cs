@@ -169,7 +169,11 @@ public static class RLog
                     $"{drive.TotalSize / 1024 / 1024:N0} MiB");
             }
 
+#if DEBUG
+            Info("Build configuration: Debug");
+#else
             Info("Build configuration: Release");
+#endif
             Info("Debugger attached: {Attached}", Debugger.IsAttached ? "yes" : "no");
             Info("GC Total Memory: {Memory} KiB", GC.GetTotalMemory(false) / 1024);
             Info("GC Latency Mode: {Mode}", System.Runtime.GCSettings.LatencyMode);
