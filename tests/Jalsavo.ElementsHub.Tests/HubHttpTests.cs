@@ -54,7 +54,7 @@ public class HubHttpTests(WebApplicationFactory<Program> factory)
         Assert.Equal("AEX8000000", device.GetProperty("serialNumber").GetString());
         Assert.Equal("aesthetix-mock", await _client.GetStringAsync($"v1/available-devices/{deviceId}/DEVICECLASS"));
         await AssertError(await _client.GetAsync("v1/available-devices/unknown"), HttpStatusCode.NotFound, "E3");
-        await AssertError(await _client.GetAsync($"v1/available-devices/{deviceId}/unknown"), HttpStatusCode.NotFound, "E3");
+        await AssertError(await _client.GetAsync($"v1/available-devices/{deviceId}/unknown"), HttpStatusCode.NotFound, "E11");
     }
 
     [Fact]

@@ -88,7 +88,7 @@ public class AvailableDevicesV1Controller : ControllerBase
         // "location" and "Location" both resolve.
         var prop = device.GetType().GetPropertyCaseInsensitive(propertyName);
         if (prop == null)
-            return new ApiNotFound(ErrorCodes.E3AvailableDeviceNotFound, $"Device property \"{propertyName}\" for device \"{id}\" not found.");
+            return new ApiNotFound(ErrorCodes.E11DevicePropertyNotFound, $"Device property \"{propertyName}\" for device \"{id}\" not found.");
 
         // The raw property value is returned as object and serialized as-is, without AutoMapper,
         // so its JSON shape follows the device type.
