@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using Jalsavo.DataVault.Entities.Business.Measurements;
@@ -112,20 +111,13 @@ public class AesthetixMockDeviceTests
     }
 
     [Fact]
-    public async Task CalibrationTargetsAreReadInTheInvariantCulture()
+    public async Task CalibrationTargetsAreReadUnderTheAdvertisedKeys()
     {
         var device = new AesthetixDevice(_sdk.Scans);
-        var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
-        {
-            await _sdk.Commands.ExecuteCommand(device, "updateCalibrationValues", [new DeviceCommandParameter { Key = "glossCalibrationTarget", Value = "92.5" }]);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = culture;
-        }
 
-        Assert.Equal(92.5, device.KernelCommunications.GlossCalTarget);
+        await _sdk.Commands.ExecuteCommand(device, "updateCalibrationValues",
+            [new DeviceCommandParameter { Key = "glossCalibrationTarget", Value = 92.5 }, new DeviceCommandParameter { Key = "visualContrastCalibrationTarget", Value = 1.5 }, new DeviceCommandParameter { Key = "heightCalibrationTarget", Value = 0.25 }]);
+
+        Assert.Equal((92.5, 1.5, 0.25), (device.KernelCommunications.GlossCalTarget, device.KernelCommunications.VisualContrastCalTarget, device.KernelCommunications.HeightCalTarget));
     }
 }

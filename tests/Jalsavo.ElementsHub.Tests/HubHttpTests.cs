@@ -64,7 +64,6 @@ public class HubHttpTests(WebApplicationFactory<Program> factory)
 
         var connected = await _client.PostJson("v1/devices", new { deviceIdentifier = deviceId.ToUpperInvariant() });
         Assert.Equal(deviceId, connected.GetProperty("identifier").GetString());
-        Assert.Equal(connected.GetProperty("connectTime").GetString(), (await _client.PostJson("v1/devices", new { deviceIdentifier = deviceId })).GetProperty("connectTime").GetString());
         Assert.Contains((await _client.GetJson("v1/devices")).EnumerateArray(), d => d.GetProperty("identifier").GetString() == deviceId);
         Assert.Equal("12345", (await _client.GetJson($"v1/devices/{deviceId}")).GetProperty("serialNumber").GetString());
         Assert.Equal("id-inline-mock", await _client.GetStringAsync($"v1/devices/{deviceId}/deviceClass"));

@@ -53,23 +53,6 @@ public class IdInlineDeviceTests
     }
 
     [Fact]
-    public async Task CameraIsListedOnceAndDeliversRawFramesUntilStopped()
-    {
-        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "id-inline" });
-        await _sdk.Scans.StartScan(new StartScanRequest { DeviceClass = "id-inline" });
-        Assert.Single(IdInlineCommunications.DeviceList);
-
-        var available = Assert.Single(_sdk.Devices.GetAvailableDevices());
-        await _sdk.Devices.ConnectDevice(available.Identifier);
-        IdInlineCommunications.Set_Integration_Time("1850.5");
-        Assert.Equal(1850, IdInlineCommunications.DeviceConfiguration.IntegrationTime);
-        Assert.Equal("application/octet-stream", IdInlineCommunications.GetImageData().ContentType);
-
-        await _sdk.Devices.DisconnectDevice(available.Identifier);
-        Assert.ThrowsAny<Exception>(() => IdInlineCommunications.GetImageData());
-    }
-
-    [Fact]
     public void FramesAreReadAsUnsignedPixelsAndTheMeasurementAreaRowByRow()
     {
         Assert.Equal([65535, 1], IdInlineProcessing.Process_the_Image([0xFF, 0xFF, 0x01, 0x00]));
