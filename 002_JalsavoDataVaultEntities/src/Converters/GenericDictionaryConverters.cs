@@ -61,15 +61,11 @@ public static class GenericDictionaryConverters
 					// Handle arrays and lists within data points
 					if (item is IList innerItem)
 					{
-						innerList.Add(innerItem.Cast<object>().Select(i => i is null or string || i.GetType().IsPrimitive ? i : ToDictionaryFromObject(i)).ToList());
-					}
-					else if (item is null or string || item.GetType().IsPrimitive)
-					{
-						innerList.Add(item);
+						innerList.Add(innerItem.Cast<object>().Select(ToDictionaryValue).ToList());
 					}
 					else
 					{
-						innerList.Add(ToDictionaryFromObject(item));
+						innerList.Add(ToDictionaryValue(item));
 					}
 				}
 				dict[propertyName] = innerList;
@@ -110,6 +106,14 @@ public static class GenericDictionaryConverters
 		}
 
 		return dict;
+	}
+
+	/// <summary>
+	/// A list element: numbers and strings are kept as they are, other objects become dictionaries.
+	/// </summary>
+	private static object ToDictionaryValue(object item)
+	{
+		return item is null or string || item.GetType().IsPrimitive ? item : ToDictionaryFromObject(item);
 	}
 
 	/// <summary>
