@@ -21,14 +21,3 @@ public class AvailableDeviceMapperProfile : Profile
             .ForMember(dto => dto.Discovered, member => member.MapFrom(entity => entity.Discovered.ToString("O")));
     }
 }
-
-/// <summary>
-/// DTO used to represent an available device
-/// </summary>
-public record AvailableDeviceV1Dto : DeviceV1Dto
-{
-    /// <summary>
-    /// Discovery timestamp
-    /// </summary>
-    public string? Discovered { get; init; }
-}
