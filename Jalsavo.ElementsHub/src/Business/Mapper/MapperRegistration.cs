@@ -70,10 +70,10 @@ public static class MapperRegistration
         {
             // Input is a JSON array of "x,y" strings, such as ["1,2","3,4"]. JSON null gives an
             // empty list, and each entry is parsed like a single point.
-            var pairString = JsonConvert.DeserializeObject<IEnumerable<string>>(serialized)?.ToList();
-            return pairString == null
+            var pairStrings = JsonConvert.DeserializeObject<IEnumerable<string>>(serialized)?.ToList();
+            return pairStrings == null
                 ? new List<System.Drawing.Point>()
-                : pairString
+                : pairStrings
                     .Select(pairString => pairString.Trim('"').Split(','))
                     .Select(pair => new System.Drawing.Point(Convert.ToInt32(pair[0]), Convert.ToInt32(pair[1])))
                     .ToList();
@@ -90,16 +90,16 @@ public static class MapperRegistration
         {
             // This uses the same array format as the list converter. JSON null gives an empty
             // array instead of null.
-            var pairString = JsonConvert.DeserializeObject<string[]>(serialized);
+            var pairStrings = JsonConvert.DeserializeObject<string[]>(serialized);
 
-            if (pairString is null)
+            if (pairStrings is null)
                 return Array.Empty<System.Drawing.Point>();
 
-            var collection = new System.Drawing.Point[pairString.Length];
+            var collection = new System.Drawing.Point[pairStrings.Length];
 
-            for (var i = 0; i < pairString.Length; i++)
+            for (var i = 0; i < pairStrings.Length; i++)
             {
-                var pair = pairString[i].Trim('"').Split(',');
+                var pair = pairStrings[i].Trim('"').Split(',');
                 collection[i] = new System.Drawing.Point(Convert.ToInt32(pair[0]), Convert.ToInt32(pair[1]));
             }
 

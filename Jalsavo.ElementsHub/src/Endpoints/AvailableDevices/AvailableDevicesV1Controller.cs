@@ -36,12 +36,11 @@ public class AvailableDevicesV1Controller : ControllerBase
     /// <response code="200">A list of available devices.</response>
     [Log]
     [HttpGet]
-    [ProducesResponseType(typeof(IEnumerable<AvailableDeviceV1Dto>), 200, "application/json")]
+    [ProducesResponseType(typeof(IEnumerable<AvailableDeviceV1Dto>), StatusCodes.Status200OK, "application/json")]
     public IEnumerable<AvailableDeviceV1Dto> GetAvailableDevices()
     {
-        var yikes = deviceService.GetAvailableDevices();
-        var x = mapper.Map<IEnumerable<AvailableDeviceV1Dto>>(yikes);
-        return x;
+        var availableDevices = deviceService.GetAvailableDevices();
+        return mapper.Map<IEnumerable<AvailableDeviceV1Dto>>(availableDevices);
     }
 
     /// <summary>
@@ -52,7 +51,7 @@ public class AvailableDevicesV1Controller : ControllerBase
     /// <response code="200">The details of the available device were successfully retrieved.</response>
     [Log]
     [HttpGet("{deviceId}")]
-    [ProducesResponseType(typeof(AvailableDeviceV1Dto), 200, "application/json")]
+    [ProducesResponseType(typeof(AvailableDeviceV1Dto), StatusCodes.Status200OK, "application/json")]
     public ActionResult<AvailableDeviceV1Dto> GetAvailableDevice(string deviceId)
     {
         // Ids are looked up lowercased, so "RP5000-0-0" and "rp5000-0-0" find the same device; the
@@ -74,7 +73,7 @@ public class AvailableDevicesV1Controller : ControllerBase
     /// <response code="200">The property of the available device was successfully retrieved.</response>
     [Log]
     [HttpGet("{deviceId}/{propertyName}")]
-    [ProducesResponseType(typeof(object), 200, "application/json")]
+    [ProducesResponseType(typeof(object), StatusCodes.Status200OK, "application/json")]
     public ActionResult<object> GetDeviceProperty(string deviceId, string propertyName)
     {
         // Lowercased like the single-device lookup so both routes accept the same ids.

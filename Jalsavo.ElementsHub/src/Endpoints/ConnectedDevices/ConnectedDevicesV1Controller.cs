@@ -113,8 +113,8 @@ public class ConnectedDevicesV1Controller : ControllerBase
     {
         try
         {
-            var is_disconnected = await deviceService.DisconnectDevice(deviceId.ToLowerInvariant());
-            return Ok(is_disconnected);
+            var isDisconnected = await deviceService.DisconnectDevice(deviceId.ToLowerInvariant());
+            return Ok(isDisconnected);
         }
         catch (DeviceException exc)
         {

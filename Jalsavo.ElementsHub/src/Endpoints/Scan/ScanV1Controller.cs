@@ -24,10 +24,10 @@ public class ScanV1Controller(
     IDevicesScanService deviceScanService,
     IMapper mapper) : ControllerBase
 {
-      private readonly IDevicesScanService _deviceScanService = deviceScanService;
-      private readonly IMapper _mapper = mapper;
+    private readonly IDevicesScanService _deviceScanService = deviceScanService;
+    private readonly IMapper _mapper = mapper;
 
-      // GET /device-scans
+    // GET /device-scans
     [HttpGet]
     [Log]
     [ProducesResponseType(typeof(IEnumerable<ActiveDeviceScanV1Dto>), StatusCodes.Status200OK, "application/json")]
@@ -38,7 +38,7 @@ public class ScanV1Controller(
         return dtos;
     }
 
-        // GET /device-scans/{scanId}
+    // GET /device-scans/{scanId}
     [HttpGet("{scanId}")]
     [Log]
     [ProducesResponseType(typeof(ActiveDeviceScanV1Dto), StatusCodes.Status200OK, "application/json")]
@@ -57,7 +57,7 @@ public class ScanV1Controller(
         return Ok(dto);
     }
 
-            // GET /device-scans/{scanId}/{propertyName}
+    // GET /device-scans/{scanId}/{propertyName}
     [HttpGet("{scanId}/{propertyName}")]
     [Log]
     [ProducesResponseType(typeof(object), StatusCodes.Status200OK, "application/json")]
@@ -95,13 +95,13 @@ public class ScanV1Controller(
     [ProducesResponseType(typeof(ActiveDeviceScanV1Dto), StatusCodes.Status200OK, "application/json")]
     public async Task<ActiveDeviceScanV1Dto> StartScan(StartScanRequestV1Dto request)
     {
-          // The request DTO is mapped to the service's own StartScanRequest, aliased above to pick
-          // that type.
-          StartScanRequest input = _mapper.Map<StartScanRequest>(request);
-          ActiveDeviceScan result = await _deviceScanService.StartScan(input);
+        // The request DTO is mapped to the service's own StartScanRequest, aliased above to pick
+        // that type.
+        StartScanRequest input = _mapper.Map<StartScanRequest>(request);
+        ActiveDeviceScan result = await _deviceScanService.StartScan(input);
 
-          ActiveDeviceScanV1Dto response = _mapper.Map<ActiveDeviceScanV1Dto>(result);
-          return response;
+        ActiveDeviceScanV1Dto response = _mapper.Map<ActiveDeviceScanV1Dto>(result);
+        return response;
     }
     
     // DELETE /device-scans/{scanId}

@@ -28,7 +28,7 @@ public class SystemV1Controller : ControllerBase
     /// <returns>HTTP 200 response with version containers. </returns>
     [Route("version")]
     [HttpGet]
-    [ProducesResponseType(typeof(VersionV1Dto), 200, "application/json")]
+    [ProducesResponseType(typeof(VersionV1Dto), StatusCodes.Status200OK, "application/json")]
     [Log]
     public IActionResult GetVersion()
     {
