@@ -127,7 +127,7 @@ public static class GenericDictionaryConverters
 		var obj = Activator.CreateInstance(targetType);
 		var properties = targetType.GetProperties();
 
-		if(obj is MeasurementComponentGenericDto detailedObj)
+		if(obj is MeasurementComponentGenericDto componentDto)
         {
 			// A string "type" key is parsed into MeasurementTypes; a name that is not a member
 			// makes Enum.Parse throw.
@@ -137,9 +137,9 @@ public static class GenericDictionaryConverters
                 {
 					var parseResult = Enum.Parse(typeof(MeasurementTypes), typeString.ToUpperCamelCase());
 
-					if(parseResult is MeasurementTypes typeSafe)
+					if(parseResult is MeasurementTypes measurementType)
                     {
-						detailedObj.Type = typeSafe;
+						componentDto.Type = measurementType;
                     }
                 }
             }
@@ -250,8 +250,6 @@ public static class GenericDictionaryConverters
 					{
 						throw new InvalidCastException($"Cannot convert value '{value}' of type '{value.GetType()}' to property '{property.Name}' of type '{propertyType}'.");
 					}
-
-					property.SetValue(obj, Convert.ChangeType(value, propertyType));
 				}
 			}
 		}

@@ -8,10 +8,10 @@ public static class DateTimeHelper
     {
         // Each field gets its own digit slot, so comparing two results orders them like the dates,
         // e.g. 2024-03-05 12:34:56.789 gives 20240305123456789.
-        decimal DateValue = dt.Year * 10000000000000m + dt.Month * 100000000000m + dt.Day * 1000000000m;
-        decimal TimeValue = dt.Hour * 10000000m + dt.Minute * 100000m + dt.Second * 1000m + dt.Millisecond;
+        decimal dateValue = dt.Year * 10000000000000m + dt.Month * 100000000000m + dt.Day * 1000000000m;
+        decimal timeValue = dt.Hour * 10000000m + dt.Minute * 100000m + dt.Second * 1000m + dt.Millisecond;
 
-        return DateValue + TimeValue;
+        return dateValue + timeValue;
     }
 
     /// <summary>
