@@ -217,8 +217,8 @@ public sealed class AesthetixDevice : ConnectedDevice
             {
                 // The keys read here are the parameter keys advertised in GetCommands.
                 var gloss = parametersList?.FirstOrDefault(p => p.Key == "glossCalibrationTarget")?.Value;
-                var vc = parametersList?.FirstOrDefault(p => p.Key == "visualContrastCalibrationTarget")?.Value;
-                var rad = parametersList?.FirstOrDefault(p => p.Key == "radianceFactor")?.Value;
+                var visualContrast = parametersList?.FirstOrDefault(p => p.Key == "visualContrastCalibrationTarget")?.Value;
+                var radianceFactor = parametersList?.FirstOrDefault(p => p.Key == "radianceFactor")?.Value;
                 var height = parametersList?.FirstOrDefault(p => p.Key == "heightCalibrationTarget")?.Value;
 
                 // Each target accepts a double, a numeric string parsed with the invariant culture,
@@ -232,19 +232,19 @@ public sealed class AesthetixDevice : ConnectedDevice
                             ? parsed1
                             : KernelCommunications.GlossCalTarget;
 
-                KernelCommunications.VisualContrastCalTarget = vc is double d2
+                KernelCommunications.VisualContrastCalTarget = visualContrast is double d2
                     ? d2
-                    : vc is string s2 && double.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed2)
+                    : visualContrast is string s2 && double.TryParse(s2, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed2)
                         ? parsed2
-                        : vc is JsonElement j2 && j2.ValueKind == JsonValueKind.Number && j2.TryGetDouble(out var parsed3)
+                        : visualContrast is JsonElement j2 && j2.ValueKind == JsonValueKind.Number && j2.TryGetDouble(out var parsed3)
                             ? parsed3
                             : KernelCommunications.VisualContrastCalTarget;
 
-                KernelCommunications.RadianceFactor = rad is double d3
+                KernelCommunications.RadianceFactor = radianceFactor is double d3
                     ? d3
-                    : rad is string s3 && double.TryParse(s3, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed4)
+                    : radianceFactor is string s3 && double.TryParse(s3, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed4)
                         ? parsed4
-                        : rad is JsonElement j3 && j3.ValueKind == JsonValueKind.Number && j3.TryGetDouble(out var parsed5)
+                        : radianceFactor is JsonElement j3 && j3.ValueKind == JsonValueKind.Number && j3.TryGetDouble(out var parsed5)
                             ? parsed5
                             : KernelCommunications.RadianceFactor;
 
@@ -290,12 +290,10 @@ public sealed class AesthetixDevice : ConnectedDevice
                 // ParseDoubleArray returns null for a missing or unsupported value, and that null
                 // is serialized as is. For a JsonElement array, entries that cannot be parsed are
                 // dropped, so the two arrays can end up with different lengths.
-                var gloassFirstValue = ParseDoubleArray(assumedValues);
-                var gloassSecondValue = ParseDoubleArray(measuredValues);
                 var data = new LinearizationCurveJsonData
                 {
-                    GlossAssignedValues = gloassFirstValue,
-                    GlossMeasuredValues = gloassSecondValue
+                    GlossAssignedValues = ParseDoubleArray(assumedValues),
+                    GlossMeasuredValues = ParseDoubleArray(measuredValues)
                 };
 
                 var outputStream = new MemoryStream();

@@ -323,10 +323,10 @@ public partial class AesthetixKernelCommunications
         }
         // The settings are sent as BSON, matching the BSON readers used for kernel replies.
         var memStream = new System.IO.MemoryStream();
-        using (var bdw = new BsonDataWriter(memStream))
+        using (var bsonWriter = new BsonDataWriter(memStream))
         {
             var serializer = new JsonSerializer();
-            serializer.Serialize(bdw, aesthetixMetricsSupport);
+            serializer.Serialize(bsonWriter, aesthetixMetricsSupport);
         }
         Send_Data(COMMAND.SETTINGS_REQUEST, SUBTYPE.PARAMETERS, memStream.ToArray());
     }
@@ -593,9 +593,9 @@ public partial class AesthetixKernelCommunications
                             *kissdataPtr = c;
                             // Bytes are fed to the decoder one at a time. The decoder keeps its
                             // own state between calls, so a frame may span several receives.
-                            var kisssize = Comunications_Wrapper.Decode_Message(kissdataPtr, 1);
+                            var kissSize = Comunications_Wrapper.Decode_Message(kissdataPtr, 1);
 
-                            if (kisssize == -1)
+                            if (kissSize == -1)
                             {
                                 // A result of -1 means the decoded buffer has filled. Its contents
                                 // are kept, and the same byte is fed to the decoder again so it is
@@ -603,24 +603,24 @@ public partial class AesthetixKernelCommunications
                                 // buffer refills.
                                 retainedReceiveData.AddRange(deKissReceiveData);
                                 *kissdataPtr = c;
-                                kisssize = Comunications_Wrapper.Decode_Message(kissdataPtr, 1);
+                                kissSize = Comunications_Wrapper.Decode_Message(kissdataPtr, 1);
                             }
                             // A result of 0 means the frame is still incomplete, so decoding moves
                             // on to the next received byte.
-                            if (kisssize == 0)   // Message has not all been parsed
+                            if (kissSize == 0)   // Message has not all been parsed
                                 continue;
 
                             // Earlier overflow chunks already sit in retainedReceiveData, so only
                             // the remainder of the decoded length is taken from the buffer. For
-                            // example, with kisssize 500 and 300 bytes retained, 200 more bytes
+                            // example, with kissSize 500 and 300 bytes retained, 200 more bytes
                             // are added.
-                            retainedReceiveData.AddRange(deKissReceiveData.Take(kisssize - retainedReceiveData.Count));
+                            retainedReceiveData.AddRange(deKissReceiveData.Take(kissSize - retainedReceiveData.Count));
 
                             ROI_Packet packet = new();
 
                             fixed (byte* dataPtr = retainedReceiveData.ToArray())
                             {
-                                Comunications_Wrapper.Parse_TCP_IP_Commands(dataPtr, ipInt, &packet, kisssize);
+                                Comunications_Wrapper.Parse_TCP_IP_Commands(dataPtr, ipInt, &packet, kissSize);
                             }
                             // The decoded frame starts with the packet header and ends with the
                             // 4-byte CRC. With default sequential layout, ROI_Packet is 36 bytes:
@@ -758,17 +758,17 @@ public partial class AesthetixKernelCommunications
                     {
                         // Everything but digits, spaces and '-' is removed before parsing. A
                         // malformed length throws, which falls into the reset below.
-                        int Datasize = int.Parse(DataLengthRegex().Replace(imageDataLocation, ""));
+                        int dataSize = int.Parse(DataLengthRegex().Replace(imageDataLocation, ""));
 
                         int size = 0;
                         // A new buffer of exactly the announced length is allocated, so the
                         // dispatched array holds only this image.
-                        imageState = new StateObject(Datasize);
+                        imageState = new StateObject(dataSize);
                         // A receive may return fewer bytes than requested, so reading continues at
                         // the current offset until the full length has arrived.
-                        while (size < Datasize)
+                        while (size < dataSize)
                         {
-                            iar = socket.BeginReceive(imageState.SBuffer, size, Datasize - size, SocketFlags.None, null, imageState);
+                            iar = socket.BeginReceive(imageState.SBuffer, size, dataSize - size, SocketFlags.None, null, imageState);
                             success = iar.AsyncWaitHandle.WaitOne(3000, true);
                             if (!success)
                                 break;

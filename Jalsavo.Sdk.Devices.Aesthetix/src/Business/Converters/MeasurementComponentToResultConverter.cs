@@ -96,13 +96,13 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
         {
             CompositeResult result = new CompositeResult();
 
-            bool status1 = PopulateResultFromMeasurementMeta(measurementMeta, result);
+            bool metaPopulated = PopulateResultFromMeasurementMeta(measurementMeta, result);
             // Meta properties are skipped here because the meta pass has already filled them from
             // the meta record.
-            bool status2 = PopulateResultFromMeasurementComponents(measurementComponent, result, includingMeta: false, includeFiles: includeFiles);
+            bool componentsPopulated = PopulateResultFromMeasurementComponents(measurementComponent, result, includingMeta: false, includeFiles: includeFiles);
 
             // Either pass failing discards the whole model rather than returning a partial one.
-            if (!status1 || !status2)
+            if (!metaPopulated || !componentsPopulated)
             {
                 return null;
             }
@@ -118,9 +118,9 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
         /// <returns>Whether both passes succeeded; on false resultIn may be partly populated</returns>
         public static bool ConvertToResult(MeasurementMeta measurementMeta, MeasurementComponent measurementComponent, CompositeResult resultIn)
         {
-            bool status1 = PopulateResultFromMeasurementMeta(measurementMeta, resultIn);
-            bool status2 = PopulateResultFromMeasurementComponents(measurementComponent, resultIn);
-            return status1 && status2;
+            bool metaPopulated = PopulateResultFromMeasurementMeta(measurementMeta, resultIn);
+            bool componentsPopulated = PopulateResultFromMeasurementComponents(measurementComponent, resultIn);
+            return metaPopulated && componentsPopulated;
         }
 
         /// <summary>
@@ -403,10 +403,10 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
             {
                 if (component.Type == MeasurementTypes.Container)
                 {
-                    var compcomps = RecursivelyGetNonCompositeComponents(component);
-                    if (compcomps != null)
+                    var nonCompositeComponents = RecursivelyGetNonCompositeComponents(component);
+                    if (nonCompositeComponents != null)
                     {
-                        components.AddRange(compcomps);
+                        components.AddRange(nonCompositeComponents);
                     }
                 }
                 else
