@@ -187,7 +187,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
             // what an earlier caller holds.
             lock (_imageGrabLockObject)
             {
-                var superbreaker = 10;
+                var attemptsLeft = 10;
                 // The timeout is three frame periods in milliseconds, e.g. 50 fps gives 1000 / 50
                 // * 3 = 60 ms.
                 TimeSpan captureTimeout = new TimeSpan(0, 0, 0, 0, (int)(1000 / _cameraFrameRate.Value * 3)); 
@@ -195,7 +195,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 {
                     // Up to eleven trigger attempts run (counter 10 down to 0). The throw on the
                     // last failed attempt, like any error of the stream, reaches the caller.
-                    while (superbreaker>=0)
+                    while (attemptsLeft>=0)
                     {
                         // Each attempt sends a new software trigger, because trigger mode is on
                         // with a software source and no frame arrives without one.
@@ -209,11 +209,11 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                             Marshal.Copy(frame.Planes[0].GetLinearAccess().BasePtr, IdInlineProcessing.RawImageBuffer, 0, IdInlineProcessing.CameraPixelCount * IdInlineProcessing.CameraBytesPerPixel);
                             break;
                         }
-                        else if (superbreaker <= 0)
+                        else if (attemptsLeft <= 0)
                         {
                             throw new DeviceException(ErrorCodes.E24UnableToCaptureFrameAfterRetries, "Unable to capture camera frame after multiple retries.");
                         }
-                        superbreaker--;
+                        attemptsLeft--;
                     }
                     // The buffer holds the raw pixels, not an encoded image.
                     return (IdInlineProcessing.RawImageBuffer, "application/octet-stream");

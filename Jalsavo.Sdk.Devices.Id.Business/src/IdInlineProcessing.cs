@@ -705,7 +705,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                 if (HighlightEdgesFilter)
                 {
                     int maxY = result.YDerivitives.Max();
-                    int spotCatcher = 0;
+                    int runLength = 0;
                     for (int indexWidth = 0; indexWidth < result.YDerivitives.Count(); indexWidth += 1)
                     {
                         if (result.YDerivitives[indexWidth] != 0)
@@ -714,24 +714,24 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                             if (result.YDerivitives[indexWidth] > maxY * 0.1)
                             {
                                 int localCountY = 1;
-                                spotCatcher = 0;
-                                while (result.YDerivitives[indexWidth - spotCatcher] > maxY * 0.1)
+                                runLength = 0;
+                                while (result.YDerivitives[indexWidth - runLength] > maxY * 0.1)
                                 {
                                     localCountY++;
 
-                                    spotCatcher++;
+                                    runLength++;
                                     // The run walk stops at the ends of the list, so it never
                                     // reads outside it.
-                                    if (indexWidth - spotCatcher <= 0)
+                                    if (indexWidth - runLength <= 0)
                                         break;
                                 }
-                                spotCatcher = 0;
-                                while (result.YDerivitives[indexWidth + spotCatcher] > maxY * 0.1)
+                                runLength = 0;
+                                while (result.YDerivitives[indexWidth + runLength] > maxY * 0.1)
                                 {
                                     localCountY++;
 
-                                    spotCatcher++;
-                                    if (indexWidth + spotCatcher >= result.YDerivitives.Count())
+                                    runLength++;
+                                    if (indexWidth + runLength >= result.YDerivitives.Count())
                                         break;
                                 }
                                 if (localCountY < CameraWidth / 5)
@@ -743,7 +743,7 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                         }
                     }
                     int maxX = result.XDerivitives.Max();
-                    spotCatcher = 0;
+                    runLength = 0;
                     for (int indexHeight = 0; indexHeight < result.XDerivitives.Count(); indexHeight += 1)
                     {
                         if (result.XDerivitives[indexHeight] != 0)
@@ -752,21 +752,21 @@ namespace Jalsavo.Sdk.Devices.Id.Business
                             if (result.XDerivitives[indexHeight] > maxX * 0.1)
                             {
                                 int localCountX = 1;
-                                spotCatcher = 0;
-                                while (result.XDerivitives[indexHeight - spotCatcher * (CameraWidth - 2 * pixelSampleOffset)] > maxX * 0.1)
+                                runLength = 0;
+                                while (result.XDerivitives[indexHeight - runLength * (CameraWidth - 2 * pixelSampleOffset)] > maxX * 0.1)
                                 {
                                     localCountX++;
 
-                                    spotCatcher++;
-                                    if (indexHeight - spotCatcher * (CameraWidth - 2 * pixelSampleOffset) <= 0)
+                                    runLength++;
+                                    if (indexHeight - runLength * (CameraWidth - 2 * pixelSampleOffset) <= 0)
                                         break;
                                 }
-                                spotCatcher = 0;
-                                while (result.XDerivitives[indexHeight + spotCatcher * (CameraWidth - 2 * pixelSampleOffset)] > maxX * 0.1)
+                                runLength = 0;
+                                while (result.XDerivitives[indexHeight + runLength * (CameraWidth - 2 * pixelSampleOffset)] > maxX * 0.1)
                                 {
                                     localCountX++;
-                                    spotCatcher++;
-                                    if (indexHeight + spotCatcher * (CameraWidth - 2 * pixelSampleOffset) >= result.XDerivitives.Count())
+                                    runLength++;
+                                    if (indexHeight + runLength * (CameraWidth - 2 * pixelSampleOffset) >= result.XDerivitives.Count())
                                         break;
 
                                 }

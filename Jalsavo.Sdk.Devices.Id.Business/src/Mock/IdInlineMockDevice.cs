@@ -117,7 +117,7 @@ public class IdInlineMockDevice : ConnectedDevice
         };
 
         // Mock a measurement result struct from filler
-        var mirMeasurement = new MeasurementComponent[11]
+        var components = new MeasurementComponent[11]
         {
             new()
             {
@@ -239,7 +239,7 @@ public class IdInlineMockDevice : ConnectedDevice
                 },
             },
         }.ToList();
-        measurement.Components = mirMeasurement;
+        measurement.Components = components;
         return Task.FromResult(measurement);
     }
 
@@ -247,21 +247,21 @@ public class IdInlineMockDevice : ConnectedDevice
     {
         // Commands come from a temporary IdInlineDevice so the mock lists the same definitions as
         // the real device.
-        var tmpport = new IdInlineDevice(_lifecycle)
+        var idInlineDevice = new IdInlineDevice(_lifecycle)
         {
             DeviceClass = this.DeviceClass,
             SerialNumber = this.SerialNumber,
         };
-        return tmpport.GetCommands();
+        return idInlineDevice.GetCommands();
     }
 
     public override Task<IEnumerable<DeviceCommandDefinition>> GetMeasurementTriggers()
     {
-        var tmpport = new IdInlineDevice(_lifecycle)
+        var idInlineDevice = new IdInlineDevice(_lifecycle)
         {
             DeviceClass = this.DeviceClass,
             SerialNumber = this.SerialNumber,
         };
-        return tmpport.GetMeasurementTriggers();
+        return idInlineDevice.GetMeasurementTriggers();
     }
 }
