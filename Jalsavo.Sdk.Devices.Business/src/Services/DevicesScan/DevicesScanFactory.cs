@@ -10,19 +10,19 @@ namespace Jalsavo.Sdk.Devices.Business.Services.DevicesScan;
 
 public class DevicesScanFactory
 {
-    private ImmutableDictionary<string, Type> _deviceTypes = ImmutableDictionary<string, Type>.Empty;
+    private ImmutableDictionary<string, Type> _scannerTypes = ImmutableDictionary<string, Type>.Empty;
 
     public void Register<TScanner>(string className)
         where TScanner : IDeviceScanner
     {
         // A name already registered with a different type throws ArgumentException. The same type
         // again is a no-op.
-        _deviceTypes = _deviceTypes.Add(className, typeof(TScanner));
+        _scannerTypes = _scannerTypes.Add(className, typeof(TScanner));
     }
 
     public IDeviceScanner CreateScanner(string className, ILifecycle lifecycle)
     {
-        if (_deviceTypes.TryGetValue(className, out Type? type))
+        if (_scannerTypes.TryGetValue(className, out Type? type))
         {
             // TScanner needs a public constructor that accepts an ILifecycle.
             return (IDeviceScanner)Activator.CreateInstance(type, lifecycle)!;

@@ -46,10 +46,10 @@ public class DevicesScanService : IDevicesScanService, ILifecycle
         return Task.CompletedTask;
     }
 
-    public void RegisterDeviceScanner<TDevice>(string className)
-        where TDevice : IDeviceScanner
+    public void RegisterDeviceScanner<TScanner>(string className)
+        where TScanner : IDeviceScanner
     {
-        _devicesScanFactory.Register<TDevice>(className);
+        _devicesScanFactory.Register<TScanner>(className);
     }
     /// <summary>
     ///     Starts a device scan.

@@ -15,7 +15,7 @@ public interface IDevicesScanService
 
     Task InitializeService(ServiceSettings settings);
 
-    void RegisterDeviceScanner<TDevice>(string className) where TDevice : IDeviceScanner;
+    void RegisterDeviceScanner<TScanner>(string className) where TScanner : IDeviceScanner;
 
     Task<ActiveDeviceScan> StartScan(StartScanRequest request);
 
