@@ -8,11 +8,11 @@ public class LogFileLifecycleHook : FileLifecycleHooks
     {
         // Read before overwriting: only a later opening, when a name was already set, writes a log
         // line.
-        var log = !string.IsNullOrEmpty(RLog.LogFilename);
+        var hadFilename = !string.IsNullOrEmpty(RLog.LogFilename);
 
         RLog.LogFilename = (underlyingStream as FileStream)?.Name;
 
-        if (log)
+        if (hadFilename)
         {
             RLog.Info($"Log filename: {RLog.LogFilename}");
         }

@@ -126,8 +126,8 @@ public static class RLog
             Info("System language: {Language} - {CultureName}", CultureInfo.CurrentUICulture.DisplayName, CultureInfo.CurrentCulture.DisplayName);
             Info("Decimal separator: {Separator}", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
             // broken swiss English display workaround
-            var groupDecChar = string.Concat(CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator.Select(c => @"\u" + ((int)c).ToString("X4")));
-            Info("Group separator: {Separator}", groupDecChar);
+            var groupSeparatorCodes = string.Concat(CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator.Select(c => @"\u" + ((int)c).ToString("X4")));
+            Info("Group separator: {Separator}", groupSeparatorCodes);
             Info("GPU: {Gpu}", SystemHelper.GetGpuInfo());
             Info("Runtime version: {Version}", Environment.Version);
 
