@@ -31,16 +31,16 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
             MeasurementMeta meta = ConvertToMeasurementMeta(result);
 
             // Pull out the measurement component
-            MeasurementComponent testOutput1 = ConvertToMeasurementComponent(result);
+            MeasurementComponent component = ConvertToMeasurementComponent(result);
 
             // Check for null. If null then there is no reason to continue
-            if (meta == null || testOutput1 == null)
+            if (meta == null || component == null)
             {
                 return false;
             }
 
             // Convert them back to a model
-            CompositeResult t2 = ConvertToResult(meta, testOutput1);
+            CompositeResult roundTrip = ConvertToResult(meta, component);
 
             // Get all properties
             PropertyInfo[] props = result.GetType().GetProperties();
@@ -56,7 +56,7 @@ namespace Jalsavo.Sdk.Devices.Aesthetix.Business.Converters
                     // Properties left null on the source are counted as passed. The others are
                     // compared in the form they are stored in, so images, lists and plot data
                     // compare by content rather than by instance.
-                    if (prop.GetValue(result) == null || StoredForm(prop, result) == StoredForm(prop, t2))
+                    if (prop.GetValue(result) == null || StoredForm(prop, result) == StoredForm(prop, roundTrip))
                     {
                         logging.Add($"Passed: {prop?.Name}");
                     }
